@@ -132,15 +132,15 @@ public class MediaLibraryElement : MonoBehaviour, IPointerEnterHandler, IPointer
     #region Delegate Methods
     public void OnStretch()
     {
-        MediaLibraryController.Instance.OnStretch(libraryElementImage.texture as Texture2D);
+        MediaLibraryController.Instance.OnStretch.Invoke(libraryElementImage.texture as Texture2D);
     }
     public void OnZoom()
     {
-        MediaLibraryController.Instance.OnZoom(libraryElementImage.texture as Texture2D);
+        MediaLibraryController.Instance.OnZoom.Invoke(libraryElementImage.texture as Texture2D);
     }
     public void OnLetterBox()
     {
-        MediaLibraryController.Instance.OnLetterBox(libraryElementImage.texture as Texture2D);
+        MediaLibraryController.Instance.OnLetterBox.Invoke(libraryElementImage.texture as Texture2D);
     }
     #endregion Delegate Methods
 

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using TelneMex.Configuration;
+using static TelneMex.Configuration;
 using TelneMex.Utils;
 using UnityEngine;
 using UnityEngine.Events;

@@ -2,14 +2,9 @@ using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using TelneMex;
-using Digger;
 using TelneMex.Components.Panels;
 using TelneMex.Presentations;
-using TelneMex.PropertyHandlers;
-using TelneMex.PropertyObjects;
 using TelneMex.Utils;
-using TelneMex.VisualObjects;
-using uCPf.Txt;
 using UnityEngine;
 
 /// <summary>

@@ -27,12 +27,12 @@ namespace TelneMex.Audio
 
             // _library is set only when the factory invokes this callback, and every lookup below
             // reads it.
-            _factory.Get(callback:
+            _factory.Get(succeed:
                 (library) =>
                 {
                     _library = library;
                 },
-                errorCallback: null);
+                failed: null);
         }
 
         public static GlobalAudioManager Instance { get { return _instance ?? (_instance = new GlobalAudioManager()); } }

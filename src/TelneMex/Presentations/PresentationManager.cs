@@ -7,7 +7,6 @@ using JetBrains.Annotations;
 using TelneMex.Utils;
 using UnityEngine;
 using TelneMex.Presentations;
-using FVSLPresentationModel = TelneMex.Models.Presentations.Presentation;
 using tar_cs;
 
 namespace TelneMex.Presentations
