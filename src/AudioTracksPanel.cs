@@ -42,6 +42,10 @@ public class AudioTracksPanel : MonoBehaviour
 
     public void OnEnable()
     {
+        AddAudioPanel.Instance.OnStartLoading += InstanceOnStartLoading;
+        AddAudioPanel.Instance.ErrorMessage += InstanceErrorMessage;
+        AddAudioPanel.Instance.DeleteAudio += InstanceDeleteAudio;
+        AddAudioPanel.Instance.AddAudio += OnInstanceAddAudio;
         // Loading is deferred to the end of the frame by the coroutine, while the button state
         // below is set at once from the track list.
         StartCoroutine(StartLoadAudioEnumerator());
@@ -51,7 +55,10 @@ public class AudioTracksPanel : MonoBehaviour
     
     private void OnDisable()
     {
-        
+        AddAudioPanel.Instance.OnStartLoading -= InstanceOnStartLoading;
+        AddAudioPanel.Instance.ErrorMessage -= InstanceErrorMessage;
+        AddAudioPanel.Instance.DeleteAudio -= InstanceDeleteAudio;
+        AddAudioPanel.Instance.AddAudio -= OnInstanceAddAudio;
     }
     
     private IEnumerator StartLoadAudioEnumerator()

@@ -8,6 +8,25 @@ public class MediaLibraryWebImagesManager : MediaLibraryBaseManager
 {
 	private readonly List<Coroutine> _coroutineList = new List<Coroutine>();
 
+	[SerializeField] private PixabayManager pixabayManager;
+
+	private void Start()
+	{
+		// A new result replaces the cells of the last one and stops their loads.
+		pixabayManager.onSearchResult.AddListener(dataList =>
+		{
+			ClearCoroutines();
+			RemoveAllImages();
+			_coroutineList.Add(StartCoroutine(LoadPixabayPreviewImages(dataList)));
+		});
+		pixabayManager.onApiError.AddListener(MessageController.Instance.ShowErrorMessage);
+		pixabayManager.onTestFail.AddListener(MessageController.Instance.ShowErrorMessage);
+		pixabayManager.onTestOK.AddListener(() => MessageController.Instance.ShowWarningMessage(
+			LocalizationManager.sharedInstance.Localize("The key works.")));
+		pixabayManager.onRequestTooLong.AddListener(() => MessageController.Instance.ShowWarningMessage(
+			LocalizationManager.sharedInstance.Localize("The search text is too long.")));
+	}
+
 	/// <summary>
 	/// Called to load and create all cells with textures by urls list.
 	/// </summary>

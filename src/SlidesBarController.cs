@@ -52,11 +52,13 @@ public class SlidesBarController : UIBehaviour {
     protected override void OnEnable() {
         var instance = ChangeDurationWindow.Instance;
         instance.OnDurationChanged += OnDurationChanged;
+        AddAudioPanel.Instance.AddAudio += OnInstanceAddAudio;
     }
 
     protected override void OnDisable() {
         var instance = ChangeDurationWindow.Instance;
         instance.OnDurationChanged -= OnDurationChanged;
+        AddAudioPanel.Instance.AddAudio -= OnInstanceAddAudio;
     }
 
     public void OnInstanceAddAudio(AudioClip audioClip, string uid, string trackPath, float startTime, bool justAddedAudioTrack) {
@@ -401,6 +403,7 @@ public class SlidesBarController : UIBehaviour {
             // 0.25.
             item.Data.PercentageDuration = item.Data.Duration / newDuration;
         }
+        playListPanel.WholeTime = newDuration;
         FullReloadSlidesInformation();
     }
 

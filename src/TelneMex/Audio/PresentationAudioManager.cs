@@ -111,8 +111,10 @@ namespace TelneMex.Audio
 
             if (library != null)
             {
-                // The decrement applies to the passed reference object. The entry is removed, its
-                // file deleted and the library saved only when the count reaches zero or below.
+                // The decrement applies to this library's entry for the reference's uid, and the
+                // library is saved with it. The entry is removed and its file deleted only when the
+                // count reaches zero or below.
+                reference = GetAudioFileReference(library, reference.UniqueIdentifier);
                 if (--reference.ReferenceCount <= 0)
                 {
                     library.Remove(reference);
@@ -127,6 +129,7 @@ namespace TelneMex.Audio
                     _audioFactory.Put(library);
                     return true;
                 }               
+                _audioFactory.Put(library);
             }
 
             // True only when this call removed the entry.

@@ -5,7 +5,6 @@ using System.Text;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.Networking; 
 
 namespace TelneMex.Utils
 {

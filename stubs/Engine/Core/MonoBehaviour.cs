@@ -1,0 +1,43 @@
+// Stand-in for the engine's MonoBehaviour (UnityEngine): coroutines and Invoke by method name; the life cycle is in Host.Frames.cs.
+using System;
+using System.Collections;
+
+namespace UnityEngine
+{
+    public class MonoBehaviour : Behaviour
+    {
+        [NonSerialized] internal bool _awake;
+        [NonSerialized] internal bool _started;
+        [NonSerialized] internal bool _onEnabled;
+
+        public Coroutine StartCoroutine(IEnumerator routine)
+        {
+            return Host.StartCoroutine(this, routine);
+        }
+
+        public void StopCoroutine(Coroutine routine)
+        {
+            Host.StopCoroutine(routine);
+        }
+
+        public void StopAllCoroutines()
+        {
+            Host.StopCoroutines(this);
+        }
+
+        public void Invoke(string methodName, float time)
+        {
+            Host.AddTimer(this, methodName, time, -1f);
+        }
+
+        public void InvokeRepeating(string methodName, float time, float repeatRate)
+        {
+            Host.AddTimer(this, methodName, time, repeatRate);
+        }
+
+        public void CancelInvoke(string methodName)
+        {
+            Host.CancelTimers(this, methodName);
+        }
+    }
+}

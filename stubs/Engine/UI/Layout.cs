@@ -1,0 +1,217 @@
+// Stand-in for the engine's auto layout (UnityEngine.UI): LayoutElement, ContentSizeFitter, VerticalLayoutGroup,
+// AspectRatioFitter and LayoutRebuilder. A plain layout: a vertical group stacks its active children from the top,
+// each as wide as the group and as tall as its preferred height (or its own); fitters size their own rect.
+using System.Collections.Generic;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class LayoutElement : UIBehaviour
+    {
+        [SerializeField] private bool m_IgnoreLayout;
+        [SerializeField] private float m_PreferredHeight = -1f;
+
+        /// <summary>An ignored element is left where it is by its parent's layout group.</summary>
+        public virtual bool ignoreLayout
+        {
+            get { return m_IgnoreLayout; }
+            set { m_IgnoreLayout = value; }
+        }
+
+        /// <summary>The height a layout group gives it; negative for none (its own height is kept).</summary>
+        public virtual float preferredHeight
+        {
+            get { return m_PreferredHeight; }
+            set { m_PreferredHeight = value; }
+        }
+    }
+
+    public class ContentSizeFitter : UIBehaviour
+    {
+        public enum FitMode
+        {
+            Unconstrained,
+            MinSize,
+            PreferredSize
+        }
+
+        [SerializeField] private FitMode m_HorizontalFit = FitMode.Unconstrained;
+        [SerializeField] private FitMode m_VerticalFit = FitMode.Unconstrained;
+
+        public FitMode horizontalFit
+        {
+            get { return m_HorizontalFit; }
+            set { m_HorizontalFit = value; }
+        }
+
+        public FitMode verticalFit
+        {
+            get { return m_VerticalFit; }
+            set { m_VerticalFit = value; }
+        }
+
+        /// <summary>Sizes the rect on each constrained axis to its content's size (min and preferred are one here).</summary>
+        internal void Apply()
+        {
+            var rect = (RectTransform)transform;
+            if (m_HorizontalFit != FitMode.Unconstrained) rect.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, LayoutRebuilder.Preferred(rect, 0));
+            if (m_VerticalFit != FitMode.Unconstrained) rect.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, LayoutRebuilder.Preferred(rect, 1));
+        }
+    }
+
+    public class VerticalLayoutGroup : UIBehaviour
+    {
+        /// <summary>Stacks the layout children from the top edge down, each stretched to the group's width.</summary>
+        internal void Apply()
+        {
+            var group = ((RectTransform)transform).rect;
+            float top = group.yMax;
+            foreach (var child in LayoutRebuilder.Children(transform))
+            {
+                float height = LayoutRebuilder.Height(child);
+                child.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, group.width);
+                child.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, height);
+                var pivot = child.pivot;
+                child.localPosition = new Vector3(group.xMin + pivot.x * group.width, top - (1f - pivot.y) * height, child.localPosition.z);
+                top -= height;
+            }
+        }
+    }
+
+    public class AspectRatioFitter : UIBehaviour
+    {
+        public enum AspectMode
+        {
+            None,
+            WidthControlsHeight,
+            HeightControlsWidth,
+            FitInParent,
+            EnvelopeParent
+        }
+
+        [SerializeField] private AspectMode m_AspectMode = AspectMode.None;
+        [SerializeField] private float m_AspectRatio = 1f;
+
+        public AspectMode aspectMode
+        {
+            get { return m_AspectMode; }
+            set { m_AspectMode = value; Apply(); }
+        }
+
+        /// <summary>Width over height; the rect follows at once.</summary>
+        public float aspectRatio
+        {
+            get { return m_AspectRatio; }
+            set { m_AspectRatio = value; Apply(); }
+        }
+
+        /// <summary>
+        /// Gives the rect the ratio: one side from the other, or the largest (FitInParent) or smallest (EnvelopeParent)
+        /// such rect over the parent, centred on it.
+        /// </summary>
+        internal void Apply()
+        {
+            var rect = transform as RectTransform;
+            if (!IsActive() || rect == null || m_AspectRatio <= 0f) return;
+            var r = rect.rect;
+            if (m_AspectMode == AspectMode.WidthControlsHeight) rect.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, r.width / m_AspectRatio);
+            if (m_AspectMode == AspectMode.HeightControlsWidth) rect.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, r.height * m_AspectRatio);
+            var parent = transform.parent as RectTransform;
+            if (parent == null || m_AspectMode < AspectMode.FitInParent) return;
+            var p = parent.rect;
+            var size = new Vector2(p.width, p.width / m_AspectRatio);
+            if (m_AspectMode == AspectMode.FitInParent ? size.y > p.height : size.y < p.height) size = new Vector2(p.height * m_AspectRatio, p.height);
+            rect.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, size.x);
+            rect.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, size.y);
+            var pivot = rect.pivot;
+            rect.localPosition = new Vector3(p.center.x + (pivot.x - 0.5f) * size.x, p.center.y + (pivot.y - 0.5f) * size.y, rect.localPosition.z);
+        }
+    }
+
+    public static class LayoutRebuilder
+    {
+        /// <summary>Lays out the subtree now: fitters from the leaves up, then groups and aspect fitters from the root down.</summary>
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
+        {
+            Fit(layoutRoot);
+            Arrange(layoutRoot);
+        }
+
+        private static void Fit(Transform t)
+        {
+            if (!t.gameObject.activeInHierarchy) return;
+            foreach (var child in t._children.ToArray())
+            {
+                Fit(child);
+            }
+            var fitter = Enabled<ContentSizeFitter>(t);
+            if (fitter != null && t is RectTransform) fitter.Apply();
+        }
+
+        private static void Arrange(Transform t)
+        {
+            if (!t.gameObject.activeInHierarchy) return;
+            var aspect = Enabled<AspectRatioFitter>(t);
+            if (aspect != null) aspect.Apply();
+            var group = Enabled<VerticalLayoutGroup>(t);
+            if (group != null && t is RectTransform) group.Apply();
+            foreach (var child in t._children.ToArray())
+            {
+                Arrange(child);
+            }
+        }
+
+        private static T Enabled<T>(Transform t) where T : Behaviour
+        {
+            var c = t.GetComponent<T>();
+            return c != null && c.enabled ? c : null;
+        }
+
+        /// <summary>The active RectTransform children that a layout group places.</summary>
+        internal static List<RectTransform> Children(Transform t)
+        {
+            var children = new List<RectTransform>();
+            foreach (var child in t._children)
+            {
+                var element = Enabled<LayoutElement>(child);
+                var rect = child as RectTransform;
+                if (rect != null && child.gameObject.activeInHierarchy && (element == null || !element.ignoreLayout)) children.Add(rect);
+            }
+            return children;
+        }
+
+        /// <summary>A child's height in a group: its LayoutElement's preferred height, else its own.</summary>
+        internal static float Height(RectTransform rect)
+        {
+            var element = Enabled<LayoutElement>(rect);
+            return element != null && element.preferredHeight >= 0f ? element.preferredHeight : rect.rect.height;
+        }
+
+        /// <summary>
+        /// The size a fitter gives on an axis (0 across, 1 down): a LayoutElement's preferred height, a vertical group's
+        /// stack (children's heights summed, widest child), else the rect's own size.
+        /// </summary>
+        internal static float Preferred(RectTransform rect, int axis)
+        {
+            var element = Enabled<LayoutElement>(rect);
+            if (axis == 1 && element != null && element.preferredHeight >= 0f) return element.preferredHeight;
+            if (Enabled<VerticalLayoutGroup>(rect) == null) return axis == 0 ? rect.rect.width : rect.rect.height;
+            float size = 0f;
+            foreach (var child in Children(rect))
+            {
+                size = axis == 0 ? Mathf.Max(size, child.rect.width) : size + Height(child);
+            }
+            return size;
+        }
+
+        /// <summary>Lays out every active root (Canvas.ForceUpdateCanvases).</summary>
+        internal static void RebuildAll()
+        {
+            foreach (var go in Host.Objects.ToArray())
+            {
+                var rect = go.transform as RectTransform;
+                if (rect != null && rect.parent == null && go.activeInHierarchy) ForceRebuildLayoutImmediate(rect);
+            }
+        }
+    }
+}

@@ -1,0 +1,19 @@
+// Stand-in for Svelto.Tasks' StandardSchedulers and its coroutine runner (a third-party task library):
+// tasks run as engine coroutines on a hidden object that survives scene loads.
+using System.Collections;
+
+namespace Svelto.Tasks
+{
+    public static class StandardSchedulers
+    {
+        public static readonly CoroutineMonoRunner coroutineScheduler = new CoroutineMonoRunner();
+    }
+
+    public sealed class CoroutineMonoRunner
+    {
+        internal void StartCoroutine(IEnumerator task)
+        {
+            ThirdParty.CoroutineHost.Run(task);
+        }
+    }
+}
