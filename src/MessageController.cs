@@ -27,8 +27,6 @@ public class MessageController : UIWindow
 
     private UnityAction[] _callbacks = new UnityAction[0];
 
-    private bool _isShown;
-
     private void Awake()
     {
         Instance = this;
@@ -69,6 +67,11 @@ public class MessageController : UIWindow
     /// </summary>
     private void Show(string title, string message, string[] labels, UnityAction[] callbacks)
     {
+        if (!window.activeSelf)
+        {
+            ShowWindow();
+        }
+
         titleText.text = LocalizationManager.sharedInstance.Localize(title);
         messageText.text = message;
         for (var index = 0; index < buttons.Length; index++)
@@ -81,23 +84,16 @@ public class MessageController : UIWindow
             }
         }
         _callbacks = callbacks;
-
-        if (!_isShown)
-        {
-            ShowWindow();
-        }
     }
 
     public override void ShowWindow()
     {
         base.ShowWindow();
-        _isShown = true;
         window.SetActive(true);
     }
 
     public override void HideWindow()
     {
-        _isShown = false;
         window.SetActive(false);
         base.HideWindow();
     }

@@ -1,10 +1,12 @@
 // Stand-in for the engine's EventSystem and its event data (UnityEngine.EventSystems): the current selection and the
 // data that the host's pointer events carry.
+using System;
+
 namespace UnityEngine.EventSystems
 {
     public class EventSystem : UIBehaviour
     {
-        private GameObject _selected;
+        [NonSerialized] private GameObject _selected;
 
         public static EventSystem current { get; set; }
 

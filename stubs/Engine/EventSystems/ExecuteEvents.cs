@@ -101,7 +101,8 @@ namespace UnityEngine.EventSystems
         }
 
         /// <summary>Execute on the root, then on its parents, until one handles it; that object, or null.</summary>
-        internal static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
+        internal static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> functor)
+            where T : IEventSystemHandler
         {
             for (var t = root == null ? null : root.transform; t != null; t = t.parent)
             {

@@ -1,15 +1,17 @@
 // Stand-in for the engine's Canvas (UnityEngine) and GraphicRaycaster (UnityEngine.UI). An outermost canvas lays out its
 // tree at the end of every frame, before the end-of-frame coroutines that come after it, as the engine lays out
 // before rendering. (A MonoBehaviour here, so that the host's frame loop runs it.)
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
+    [RequireComponent(typeof(RectTransform))]
     public class Canvas : MonoBehaviour
     {
-        private Coroutine _layout;
+        [NonSerialized] private Coroutine _layout;
 
         /// <summary>Lays out every active root now.</summary>
         public static void ForceUpdateCanvases()

@@ -1,4 +1,5 @@
-// Stand-in host part (UnityEngine.Host): finds objects of the active UI by name or path and prints that UI as text.
+// Stand-in for looking at the engine's window, in the host's part of the stand-in (UnityEngine.Host): finds objects
+// of the active UI by name or path and prints that UI as text.
 using System;
 using System.Collections.Generic;
 using System.Text;

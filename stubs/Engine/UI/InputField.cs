@@ -1,4 +1,5 @@
 // Stand-in for the engine's InputField (UnityEngine.UI): text entry; the host types into it character by character.
+using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -28,8 +29,8 @@ namespace UnityEngine.UI
         [SerializeField] private Graphic m_Placeholder;
         [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
-        private bool _focused;
-        private bool _allSelected;
+        [NonSerialized] private bool _focused;
+        [NonSerialized] private bool _allSelected;
 
         /// <summary>Setting a different text (one line only for SingleLine, cut at characterLimit) is sent to onValueChanged.</summary>
         public string text

@@ -6,6 +6,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    [RequireComponent(typeof(RectTransform))]
     public class LayoutElement : UIBehaviour
     {
         [SerializeField] private bool m_IgnoreLayout;
@@ -26,6 +27,7 @@ namespace UnityEngine.UI
         }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class ContentSizeFitter : UIBehaviour
     {
         public enum FitMode
@@ -54,11 +56,18 @@ namespace UnityEngine.UI
         internal void Apply()
         {
             var rect = (RectTransform)transform;
-            if (m_HorizontalFit != FitMode.Unconstrained) rect.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, LayoutRebuilder.Preferred(rect, 0));
-            if (m_VerticalFit != FitMode.Unconstrained) rect.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, LayoutRebuilder.Preferred(rect, 1));
+            if (m_HorizontalFit != FitMode.Unconstrained)
+            {
+                LayoutRebuilder.SetSize(rect, RectTransform.Axis.Horizontal, LayoutRebuilder.Preferred(rect, 0));
+            }
+            if (m_VerticalFit != FitMode.Unconstrained)
+            {
+                LayoutRebuilder.SetSize(rect, RectTransform.Axis.Vertical, LayoutRebuilder.Preferred(rect, 1));
+            }
         }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class VerticalLayoutGroup : UIBehaviour
     {
         /// <summary>Stacks the layout children from the top edge down, each stretched to the group's width.</summary>
@@ -69,8 +78,8 @@ namespace UnityEngine.UI
             foreach (var child in LayoutRebuilder.Children(transform))
             {
                 float height = LayoutRebuilder.Height(child);
-                child.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, group.width);
-                child.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, height);
+                LayoutRebuilder.SetSize(child, RectTransform.Axis.Horizontal, group.width);
+                LayoutRebuilder.SetSize(child, RectTransform.Axis.Vertical, height);
                 var pivot = child.pivot;
                 child.localPosition = new Vector3(group.xMin + pivot.x * group.width, top - (1f - pivot.y) * height, child.localPosition.z);
                 top -= height;
@@ -78,6 +87,7 @@ namespace UnityEngine.UI
         }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class AspectRatioFitter : UIBehaviour
     {
         public enum AspectMode
@@ -114,17 +124,27 @@ namespace UnityEngine.UI
             var rect = transform as RectTransform;
             if (!IsActive() || rect == null || m_AspectRatio <= 0f) return;
             var r = rect.rect;
-            if (m_AspectMode == AspectMode.WidthControlsHeight) rect.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, r.width / m_AspectRatio);
-            if (m_AspectMode == AspectMode.HeightControlsWidth) rect.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, r.height * m_AspectRatio);
+            if (m_AspectMode == AspectMode.WidthControlsHeight)
+            {
+                LayoutRebuilder.SetSize(rect, RectTransform.Axis.Vertical, r.width / m_AspectRatio);
+            }
+            if (m_AspectMode == AspectMode.HeightControlsWidth)
+            {
+                LayoutRebuilder.SetSize(rect, RectTransform.Axis.Horizontal, r.height * m_AspectRatio);
+            }
             var parent = transform.parent as RectTransform;
             if (parent == null || m_AspectMode < AspectMode.FitInParent) return;
             var p = parent.rect;
             var size = new Vector2(p.width, p.width / m_AspectRatio);
-            if (m_AspectMode == AspectMode.FitInParent ? size.y > p.height : size.y < p.height) size = new Vector2(p.height * m_AspectRatio, p.height);
-            rect.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, size.x);
-            rect.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, size.y);
+            if (m_AspectMode == AspectMode.FitInParent ? size.y > p.height : size.y < p.height)
+            {
+                size = new Vector2(p.height * m_AspectRatio, p.height);
+            }
+            LayoutRebuilder.SetSize(rect, RectTransform.Axis.Horizontal, size.x);
+            LayoutRebuilder.SetSize(rect, RectTransform.Axis.Vertical, size.y);
             var pivot = rect.pivot;
-            rect.localPosition = new Vector3(p.center.x + (pivot.x - 0.5f) * size.x, p.center.y + (pivot.y - 0.5f) * size.y, rect.localPosition.z);
+            rect.localPosition = new Vector3(p.center.x + (pivot.x - 0.5f) * size.x, p.center.y + (pivot.y - 0.5f) * size.y,
+                rect.localPosition.z);
         }
     }
 
@@ -202,6 +222,13 @@ namespace UnityEngine.UI
                 size = axis == 0 ? Mathf.Max(size, child.rect.width) : size + Height(child);
             }
             return size;
+        }
+
+        /// <summary>Sets a side only when it changes (each change measures the subtree for OnRectTransformDimensionsChange).</summary>
+        internal static void SetSize(RectTransform rect, RectTransform.Axis axis, float size)
+        {
+            var r = rect.rect;
+            if ((axis == RectTransform.Axis.Horizontal ? r.width : r.height) != size) rect.SetSizeWithCurrentAnchors(axis, size);
         }
 
         /// <summary>Lays out every active root (Canvas.ForceUpdateCanvases).</summary>

@@ -1,4 +1,5 @@
 // Stand-in for the engine's selectable controls (UnityEngine.UI): Selectable, Button, Toggle, Dropdown and Scrollbar.
+using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -102,7 +103,7 @@ namespace UnityEngine.UI
     {
         [SerializeField] private List<string> m_Options = new List<string>();
         [SerializeField] private int m_Value;
-        private GameObject _list;
+        [NonSerialized] private GameObject _list;
 
         public int value
         {

@@ -37,11 +37,6 @@ namespace UnityEngine
         {
             height = 8f;
         }
-
-        public SpaceAttribute(float height)
-        {
-            this.height = height;
-        }
     }
 
     /// <summary>Inspector hint only: the value is not clamped.</summary>

@@ -25,34 +25,29 @@ namespace UnityEngine
         {
             get
             {
-                // Rotation matrix entries of R = Ry * Rx * Rz.
-                float m12 = 2f * (y * z - w * x);
-                float ex, ey, ez;
-                if (Math.Abs(m12) < 0.999999f)
+                // Rotation matrix entries of R = Ry * Rx * Rz, in double to keep float noise out.
+                double qx = x, qy = y, qz = z, qw = w;
+                double m12 = 2.0 * (qy * qz - qw * qx);
+                double ex, ey, ez;
+                if (Math.Abs(m12) < 0.999999)
                 {
-                    ex = (float)Math.Asin(-m12);
-                    ey = (float)Math.Atan2(2f * (x * z + w * y), 1f - 2f * (x * x + y * y));
-                    ez = (float)Math.Atan2(2f * (x * y + w * z), 1f - 2f * (x * x + z * z));
+                    ex = Math.Asin(-m12);
+                    ey = Math.Atan2(2.0 * (qx * qz + qw * qy), 1.0 - 2.0 * (qx * qx + qy * qy));
+                    ez = Math.Atan2(2.0 * (qx * qy + qw * qz), 1.0 - 2.0 * (qx * qx + qz * qz));
                 }
                 else
                 {
-                    ex = m12 < 0f ? (float)Math.PI / 2f : -(float)Math.PI / 2f;
-                    ey = (float)Math.Atan2(-2f * (x * z - w * y), 1f - 2f * (y * y + z * z));
-                    ez = 0f;
+                    ex = m12 < 0.0 ? Math.PI / 2.0 : -Math.PI / 2.0;
+                    ey = Math.Atan2(-2.0 * (qx * qz - qw * qy), 1.0 - 2.0 * (qy * qy + qz * qz));
+                    ez = 0.0;
                 }
                 return new Vector3(Degrees(ex), Degrees(ey), Degrees(ez));
             }
-            set { this = Euler(value.x, value.y, value.z); }
         }
 
         public static Quaternion Euler(float x, float y, float z)
         {
             return Axis(0f, 1f, 0f, y) * Axis(1f, 0f, 0f, x) * Axis(0f, 0f, 1f, z);
-        }
-
-        public static Quaternion Euler(Vector3 euler)
-        {
-            return Euler(euler.x, euler.y, euler.z);
         }
 
         public static Quaternion operator *(Quaternion a, Quaternion b)
@@ -81,10 +76,10 @@ namespace UnityEngine
             return new Quaternion(ax * s, ay * s, az * s, (float)Math.Cos(half));
         }
 
-        private static float Degrees(float radians)
+        private static float Degrees(double radians)
         {
-            float d = radians * 180f / (float)Math.PI;
-            return d < 0f ? d + 360f : d + 0f;
+            double d = radians * 180.0 / Math.PI;
+            return (float)(d < 0.0 ? d + 360.0 : d + 0.0);
         }
     }
 }
