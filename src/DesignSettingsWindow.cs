@@ -45,6 +45,8 @@ public class DesignSettingsWindow : MonoBehaviour
     {
         var presentation = Presentation.Current;
         presentation.AddTemplate(template, true);
+        // A new presentation has no file to load: choosing its design completes it for the load listeners.
+        presentation.NotifyLoaded();
 
         if (!SlidesManager.Instance.SlideList.Any())
         {
