@@ -20,42 +20,14 @@ public static class Program
 
     public static int Main(string[] args)
     {
-        Host.RegisterScene(_SCENE, WorkingRegionScene.Build);
         Host.RealTime = true;
-        // The dashboard's scene controller, kept through scene loads.
-        new GameObject("SceneController").AddComponent<SceneController>();
-
-        string id = args.Length > 0 ? args[0] : null;
-        string stage = args.Length > 1 ? args[1] : (id == null ? "design" : "edit");
+        string id = Open(args.Length > 0 ? args[0] : null, args.Length > 1 ? args[1] : null);
         if (id == null)
         {
-            PresentationBrief brief = null;
-            bool done = false;
-            PresentationManager.CreateEmptyPresentation("New presentation", created =>
-            {
-                brief = created;
-                done = true;
-            });
-            Host.RunUntil(() => done, 10f);
-            if (brief == null)
-            {
-                Console.Error.WriteLine("The new presentation could not be created.");
-                return 1;
-            }
-            id = brief.UniqueIdentifier;
+            Console.Error.WriteLine("The new presentation could not be created.");
+            return 1;
         }
-
-        Presentation.SetCurrentPresentation(new Presentation(id));
-        Constants.SceneMode mode = stage == "design" ? Constants.SceneMode.DESIGN_SETTINGS
-            : stage == "publish" ? Constants.SceneMode.PUBLISH : Constants.SceneMode.EDIT_SLIDES;
-        SceneController.Instance.SetSceneMode(_SCENE, mode);
-        SceneManager.LoadSceneAsync(_SCENE);
-        Host.RunFrames(3);
-        if (stage == "timeline")
-        {
-            Host.Click(Host.Find("TimeLineBtn"));
-        }
-        Console.WriteLine("Presentation " + id + " (" + stage + ")");
+        Console.WriteLine("Presentation " + id);
 
         var lines = new BlockingCollection<string>();
         new Thread(() =>
@@ -89,6 +61,41 @@ public static class Program
             }
         }
         return 0;
+    }
+
+    /// <summary>
+    /// Opens the editor scene for the presentation id (a new one when null) in the stage given; answers the id.
+    /// </summary>
+    public static string Open(string id, string stage)
+    {
+        Host.RegisterScene(_SCENE, WorkingRegionScene.Build);
+        // The dashboard's scene controller, kept through scene loads.
+        new GameObject("SceneController").AddComponent<SceneController>();
+
+        stage = stage ?? (id == null ? "design" : "edit");
+        if (id == null)
+        {
+            PresentationBrief brief = null;
+            PresentationManager.CreateEmptyPresentation("New presentation", created => brief = created);
+            if (brief == null)
+            {
+                return null;
+            }
+            id = brief.UniqueIdentifier;
+        }
+
+        Presentation.SetCurrentPresentation(new Presentation(id));
+        Constants.SceneMode mode = stage == "design" ? Constants.SceneMode.DESIGN_SETTINGS
+            : stage == "publish" ? Constants.SceneMode.PUBLISH : Constants.SceneMode.EDIT_SLIDES;
+        SceneController.Instance.SetSceneMode(_SCENE, mode);
+        SceneManager.LoadSceneAsync(_SCENE);
+        Host.RunFrames(3);
+        if (stage == "timeline")
+        {
+            Host.Click(Host.Find("TimeLineBtn"));
+            Host.RunFrames(3);
+        }
+        return id;
     }
 
     private static void Run(string line)
@@ -139,11 +146,7 @@ public static class Program
     private static GameObject Find(string nameOrPath)
     {
         GameObject found = Host.Find(nameOrPath);
-        if (found == null)
-        {
-            throw new ArgumentException("no active object " + nameOrPath);
-        }
-        return found;
+        return found != null ? found : throw new ArgumentException("no active object " + nameOrPath);
     }
 
     private static float Number(string text)

@@ -36,7 +36,7 @@ public static class WorkingRegionScene
 
         // The slides are drawn on their own canvas (the engine renders it into the preview).
         var renderRoot = Root("RenderCanvas", typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster));
-        var renderCanvas = renderRoot.AddComponent(typeof(SlidesManager).Assembly.GetType("RenderCanvas"));
+        var renderCanvas = renderRoot.AddComponent<RenderCanvas>();
         Set(renderCanvas, "raycaster", renderRoot.GetComponent<GraphicRaycaster>());
         var camera = new GameObject("RenderCamera", typeof(Camera));
         camera.transform.SetParent(renderRoot.transform, false);
@@ -276,8 +276,7 @@ public static class WorkingRegionScene
         var window = windowObject.AddComponent<MediaLibraryWindow>();
         NewButton("closeButton", window.transform, "Close", 0.9f, 0.93f, 1, 1, window.CloseMediaLibrary);
         var resize = UI("ResizePanel", window.transform, 1, 0, 1, 0, typeof(Image));
-        Fixed(resize, 20, 20);
-        ((RectTransform)resize.transform).anchorMin = ((RectTransform)resize.transform).anchorMax = new Vector2(1f, 0f);
+        ((RectTransform)resize.transform).sizeDelta = new Vector2(20f, 20f);
         Set(resize.AddComponent<ResizePanel>(), "cursor", new Texture2D(32, 32));
 
         var local = Gallery<MediaLibraryLocalImagesManager>(window.transform, 0, "Pictures of the library");
@@ -495,28 +494,22 @@ public static class WorkingRegionScene
         throw new MissingFieldException(target.GetType().Name, field);
     }
 
-    /// <summary>
-    /// On the slide preview: passes the pointer to the render canvas with the position as a share of the preview
-    /// (the render canvas is internal to the project's assembly, so it is reached by name).
-    /// </summary>
+    /// <summary>On the slide preview: passes the pointer to the render canvas with the position as a share of the preview.</summary>
     public class RenderCanvasInput : MonoBehaviour, IPointerDownHandler, IPointerClickHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
-        public void OnPointerDown(PointerEventData eventData) { Send("OnPointerDown", eventData); }
-        public void OnPointerClick(PointerEventData eventData) { Send("OnPointerClick", eventData); }
-        public void OnBeginDrag(PointerEventData eventData) { Send("OnBeginDrag", eventData); }
-        public void OnDrag(PointerEventData eventData) { Send("OnDrag", eventData); }
-        public void OnEndDrag(PointerEventData eventData) { Send("OnEndDrag", eventData); }
+        public void OnPointerDown(PointerEventData eventData) { RenderCanvas.Instance.OnPointerDown(Share(eventData), eventData); }
+        public void OnPointerClick(PointerEventData eventData) { RenderCanvas.Instance.OnPointerClick(Share(eventData), eventData); }
+        public void OnBeginDrag(PointerEventData eventData) { RenderCanvas.Instance.OnBeginDrag(Share(eventData), eventData); }
+        public void OnDrag(PointerEventData eventData) { RenderCanvas.Instance.OnDrag(Share(eventData), eventData); }
+        public void OnEndDrag(PointerEventData eventData) { RenderCanvas.Instance.OnEndDrag(Share(eventData), eventData); }
 
-        private void Send(string method, PointerEventData eventData)
+        private Vector2 Share(PointerEventData eventData)
         {
-            var type = typeof(SlidesManager).Assembly.GetType("RenderCanvas");
-            var canvas = type.GetProperty("Instance", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
             var rect = (RectTransform)transform;
             Vector2 local;
             RectTransformUtility.ScreenPointToLocalPointInRectangle(rect, eventData.position, null, out local);
             var r = rect.rect;
-            var normalized = new Vector2((local.x - r.x) / r.width, (local.y - r.y) / r.height);
-            type.GetMethod(method).Invoke(canvas, new object[] { normalized, eventData });
+            return new Vector2((local.x - r.x) / r.width, (local.y - r.y) / r.height);
         }
     }
 }

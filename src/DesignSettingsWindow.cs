@@ -65,6 +65,8 @@ public class DesignSettingsWindow : MonoBehaviour
             }
             controller.RequestThumbnailRender();
         }
+        // The chosen design and the first slide are kept even when no other edit follows.
+        presentation.Save();
 
         stagebar.UnlockButton();
     }

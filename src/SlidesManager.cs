@@ -78,6 +78,14 @@ public class SlidesManager : MonoBehaviour
     }
 
     /// <summary>
+    /// The editor opens with the current presentation's slides.
+    /// </summary>
+    private void Start()
+    {
+        Presentation.CreateSlides(Presentation.Current.Load());
+    }
+
+    /// <summary>
     /// Keeps the slide times as they are now; call it before a timeline change that is to be
     /// undone.
     /// </summary>

@@ -36,7 +36,7 @@ namespace WebServices
             {
                 LocalServices.Reply(context, 200, "application/json",
                     "{\"device_code\":\"" + Guid.NewGuid().ToString("N") + "\",\"user_code\":\"LOCAL-SIGN-IN\",\"expires_in\":1800,"
-                    + "\"interval\":1,\"verification_url\":\"http://127.0.0.1/device\"}");
+                    + "\"interval\":1,\"verification_url\":\"" + context.Request.Url.GetLeftPart(UriPartial.Authority) + "/oauth2/device\"}");
             }
             else if (path == "token")
             {
