@@ -308,7 +308,10 @@ public static class WorkingRegionScene
         var manager = UI(typeof(T).Name, window, left, 0, left + 0.5f, 0.93f).AddComponent<T>();
         var scroll = UI("scrollRect", manager.transform, 0, 0, 1, 0.77f, typeof(Image)).AddComponent<ScrollRect>();
         scroll.gameObject.AddComponent<ScrollSensitivity>();
-        var content = UI("contentTransform", scroll.transform, 0, 0, 1, 1, typeof(VerticalLayoutGroup));
+        // The cells' column: as tall as its cells, from the top of the view, so the wheel moves it.
+        var content = UI("contentTransform", scroll.transform, 0, 1, 1, 1, typeof(VerticalLayoutGroup), typeof(ContentSizeFitter));
+        content.GetComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
+        ((RectTransform)content.transform).pivot = new Vector2(0.5f, 1f);
         scroll.content = (RectTransform)content.transform;
         Set(manager, "contentTransform", content.transform);
         Set(manager, "placeholder", NewText("placeholder", scroll.transform, placeholder, 0.1f, 0.45f, 0.9f, 0.55f));

@@ -172,6 +172,7 @@ public class AudioTracksPanel : MonoBehaviour
         // Adds the track to the presentation model. This is why redo after undo brings the track
         // back into the saved data.
         Presentation.Current.AudioTracks.Items.Add(newAudioCell.AudioTrack);
+        speechRecognitionButton.interactable = true;
         playListPanel.AddAudioItem(audioClip, newAudioCell, startTime);
         ConfigurePlaylistPanel(false);
     }

@@ -241,6 +241,7 @@ public class PlaylistPanel : MonoBehaviour
         }
 
         handler.SetScale(scale);
+        slidesBarController.SetScale(scale);
         NormalizePivotOfSlidesContent();
     }
 

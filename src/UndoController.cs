@@ -35,6 +35,8 @@ public class UndoController : MonoBehaviour
     {
         Instance = this;
         AllowToCreateActions = true;
+        // A new editor scene starts a new history, also after leaving one without saving.
+        _changesCounter = 0;
     }
 
     public static void ResetChangesCounter()

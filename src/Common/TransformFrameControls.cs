@@ -33,19 +33,29 @@ namespace Common
             set { gameObject.SetActive(value); }
         }
 
+        /// <summary>
+        /// Setting it (the frame follows the selected element) also raises OnUpdateMask, so that the controller keeps the
+        /// element's place as shares of its slide from the selection on.
+        /// </summary>
         public Rect UvRect
         {
             get { return _uvRect; }
             set
             {
-                _uvRect = value;
-                RectTransform rect = (RectTransform)transform;
-                rect.pivot = new Vector2(0.5f, 0.5f);
-                rect.anchorMin = value.position;
-                rect.anchorMax = value.position + value.size;
-                rect.sizeDelta = Vector2.zero;
-                rect.anchoredPosition = Vector2.zero;
+                Place(value);
+                RaiseUpdateMask();
             }
+        }
+
+        private void Place(Rect value)
+        {
+            _uvRect = value;
+            RectTransform rect = (RectTransform)transform;
+            rect.pivot = new Vector2(0.5f, 0.5f);
+            rect.anchorMin = value.position;
+            rect.anchorMax = value.position + value.size;
+            rect.sizeDelta = Vector2.zero;
+            rect.anchoredPosition = Vector2.zero;
         }
 
         private void Awake()
@@ -76,7 +86,7 @@ namespace Common
         public void ResetFrame()
         {
             transform.localRotation = Quaternion.identity;
-            UvRect = new Rect(0f, 0f, 1f, 1f);
+            Place(new Rect(0f, 0f, 1f, 1f));
         }
 
         /// <summary>
@@ -164,10 +174,10 @@ namespace Common
             Vector3 shift = rotation * new Vector3(corner.x * (newWidth - width) * 0.5f, corner.y * (newHeight - height) * 0.5f, 0f);
             float centerX = _uvRect.center.x * parentRect.width + shift.x;
             float centerY = _uvRect.center.y * parentRect.height + shift.y;
-            UvRect = new Rect((centerX - newWidth * 0.5f) / parentRect.width,
-                              (centerY - newHeight * 0.5f) / parentRect.height,
-                              newWidth / parentRect.width,
-                              newHeight / parentRect.height);
+            Place(new Rect((centerX - newWidth * 0.5f) / parentRect.width,
+                           (centerY - newHeight * 0.5f) / parentRect.height,
+                           newWidth / parentRect.width,
+                           newHeight / parentRect.height));
         }
 
         /// <summary>
@@ -192,7 +202,7 @@ namespace Common
         /// <summary>
         /// A handle of the frame: passes its drag to the frame.
         /// </summary>
-        public class Handle : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
+        public class Handle : MonoBehaviour, IPointerDownHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
         {
             internal TransformFrameControls frame;
 
@@ -200,6 +210,13 @@ namespace Common
             /// The corner as signs (-1 left/bottom, 1 right/top); zero for the rotation handle.
             /// </summary>
             internal Vector2 corner;
+
+            /// <summary>
+            /// Takes the press, so that it does not reach the preview below, whose press off the element clears the selection.
+            /// </summary>
+            public void OnPointerDown(PointerEventData eventData)
+            {
+            }
 
             public void OnBeginDrag(PointerEventData eventData)
             {

@@ -242,6 +242,8 @@ namespace TelneMex.Audio.Record
                 AudioSource.Play();
                 // Record is called by name, so renaming that method breaks this call without a
                 // compile error. CancelInvoke in StopRecord uses the same string.
+                // A restart (OpenPanel starts twice) keeps one timer, so each second is gathered once.
+                CancelInvoke("Record");
                 InvokeRepeating("Record", 0f, _AUDIO_LENGTH);
             }
             else

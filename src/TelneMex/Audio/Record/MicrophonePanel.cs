@@ -108,7 +108,7 @@ namespace TelneMex.Audio.Record
         /// </summary>
         public override void HideWindow()
         {
-            // base.HideWindow is not called here, so only the inner panel is hidden.
+            base.HideWindow();
             panel.SetActive(false);
             MicrophoneInput.Instance.StopRecord();
         }
