@@ -287,6 +287,8 @@ public static class WorkingRegionScene
 
         var web = Gallery<MediaLibraryWebImagesManager>(window.transform, 0.5f, "No results");
         var pixabay = UI("PixabayManager", web.transform, 0, 0, 0, 0).AddComponent<PixabayManager>();
+        // The page size PixabayPageController counts pages with.
+        pixabay.itemsPerPage = 20;
         var pages = UI("PixabayPageController", web.transform, 0, 0, 0, 0).AddComponent<PixabayPageController>();
         Set(pages, "pixabayManager", pixabay);
         Set(web, "pixabayManager", pixabay);

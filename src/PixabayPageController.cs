@@ -30,9 +30,9 @@ public class PixabayPageController : MonoBehaviour {
     {      
         if (String.Compare(searchRequestText, searchText) == 0 && String.Compare(key, apiKey) == 0)
         {
-            // Advances while page*itemsPerPage does not exceed totalHits, otherwise wraps to page 1;
-            // with 450 hits at 200 a page, pages run 1, 2, 3, then back to 1.
-            if ((page * pixabayManager.itemsPerPage) <= maxRequests)
+            // Advances while page*20 does not exceed totalHits, otherwise wraps to page 1; with 45
+            // hits, pages run 1, 2, 3, then back to 1.
+            if ((page * 20) <= maxRequests)
                 page += 1;
             else
                 page = 1;

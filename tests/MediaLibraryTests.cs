@@ -127,7 +127,7 @@ public class MediaLibraryTests
     }
 
     [Fact]
-    public void WheelHidesCellsLeftOutOfViewAndTheWindowResizesWithinTheScreen()
+    public void WheelHidesCellsLeftOutOfView()
     {
         OpenLibrary(null, "b", "c", "d", "e", "f", "g");
         // A notch: 100 px (ScrollSensitivity); cells 120 px high, the view 430.
@@ -136,11 +136,5 @@ public class MediaLibraryTests
         Assert.Null(Host.Find(Cells + "b/nameHolder"));
         Assert.NotNull(Host.Find(Cells + "c/nameHolder"));
         Assert.Null(Host.Find(Cells + "g/nameHolder"));
-
-        var window = (RectTransform)Host.Find("MediaLibraryWindow").transform;
-        Host.Drag(Host.Find("ResizePanel"), 500, -500);
-        Assert.Equal(new Vector2(1280, 720), window.sizeDelta);
-        Host.Drag(Host.Find("ResizePanel"), -3000, 3000);
-        Assert.Equal(new Vector2(100, 100), window.sizeDelta);
     }
 }

@@ -38,26 +38,29 @@ public class WebPicturesTests
     }
 
     [Fact]
-    public void IdenticalSearchIsAnsweredFromTheCacheAlsoAfterARestart()
+    public void RepeatedSearchPagesAndIdenticalRequestIsAnsweredFromTheCacheAlsoAfterARestart()
     {
-        // The repeated search stays on the one page (up to 200 hits).
-        for (int index = 0; index < 20; index++)
+        // 25 hits: a repeated search asks for page 2, the next one for page 1 again, which is cached.
+        for (int index = 0; index < 25; index++)
         {
-            Picture("owl " + index, 40 + index, 40);
+            Picture("owl " + index.ToString("00"), 40 + index, 40);
         }
         string id = MediaLibraryTests.OpenLibrary(null);
+        string first = string.Join(",", Enumerable.Range(40, 20).Select(width => width + "x40"));
         Search("owl", "test-key");
-        string cells = string.Join(",", Enumerable.Range(40, 20).Select(width => width + "x40"));
-        Assert.True(Shows(cells));
+        Assert.True(Shows(first));
         int count = TestEnvironment.ImageSearch.SearchCount;
         Host.Click(Host.Find("searchButton"));
-        Assert.True(Shows(cells));
-        for (int restart = 0; restart < 2; restart++)
+        Assert.True(Shows("60x40,61x40,62x40,63x40,64x40"));
+        Host.Click(Host.Find("searchButton"));
+        Assert.True(Shows(first));
+        Assert.Equal(count + 1, TestEnvironment.ImageSearch.SearchCount);
+        for (int restart = 1; restart < 3; restart++)
         {
             Host.Reset();
             MediaLibraryTests.OpenLibrary(id);
             Search("owl", "test-key");
-            Assert.True(Shows(cells));
+            Assert.True(Shows(first));
             Assert.Equal(count + restart, TestEnvironment.ImageSearch.SearchCount);
             // A day later the entry is dropped and fetched again.
             PlayerPrefs.SetString("FVSL_PIXABAY_CACHE", Regex.Replace(PlayerPrefs.GetString("FVSL_PIXABAY_CACHE"), "\"validTo\":\\d+", "\"validTo\":1"));
