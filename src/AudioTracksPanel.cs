@@ -135,7 +135,13 @@ public class AudioTracksPanel : MonoBehaviour
                 UnityAction redoAction = delegate { AddAudio(audioClip, uid, trackPath, startTime); };
                 UnityAction undoAction = delegate { RemoveAudio(uid, clipName, trackPath); };
 
-                UndoController.Instance.Add(undoAction, redoAction);
+                // A redo also gives the presentation back the reference (and copy) that undo removed;
+                // the first add got it from the import.
+                UndoController.Instance.Add(undoAction, delegate
+                {
+                    PresentationAudioManager.Instance.AddAudio(Presentation.Current.Id, GlobalAudioManager.Instance.GetByUniqueIdentifier(uid));
+                    redoAction();
+                });
 
                 // Runs the redo action once to perform the first add, so the first add and a later
                 // redo follow the same path.

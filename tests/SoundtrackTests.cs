@@ -62,6 +62,7 @@ public class SoundtrackTests
         Host.Click(Host.Find("RedoBtn"));
         Host.RunFrames(2);
         AssertTrack(true);
+        Assert.Single(PresentationAudioManager.Instance.GetPresentationAudioLibrary(id));
 
         Presentation.Current.Save();
         Host.Reset();
