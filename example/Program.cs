@@ -12,7 +12,7 @@ using UnityEngine.SceneManagement;
 /// The host's part: opens the editor scene for a presentation, runs frames and reads input lines on stdin.
 /// Usage: Example [PRESENTATION_ID [design|edit|timeline|publish]]. With no id a new presentation opens in design
 /// settings, as the dashboard's "new presentation" would; with an id the stage given (edit slides when none).
-/// Lines: click OBJ, type OBJ TEXT, key KEYCODE, drag OBJ DX DY, wait SECONDS, screen, quit.
+/// Lines: click OBJ, type OBJ TEXT, key KEYCODE, drag OBJ DX DY, scroll OBJ DY, wait SECONDS, screen, quit.
 /// </summary>
 public static class Program
 {
@@ -111,7 +111,7 @@ public static class Program
             switch (words[0])
             {
                 case "click":
-                    Host.Click(Find(words[1]));
+                    Host.Click(Find(line.Substring(words[0].Length).Trim()));
                     break;
                 case "type":
                     Host.Type(Find(words[1]), words.Length > 2 ? words[2] : string.Empty);
@@ -122,6 +122,9 @@ public static class Program
                 case "drag":
                     string[] delta = words[2].Split(' ');
                     Host.Drag(Find(words[1]), Number(delta[0]), Number(delta[1]));
+                    break;
+                case "scroll":
+                    Host.Scroll(Find(words[1]), Number(words[2]));
                     break;
                 case "wait":
                     Host.RunFor(Number(words[1]));

@@ -183,8 +183,6 @@ public static class WorkingRegionScene
         NewButton("PlayBtn", previewObject.transform, "Play", 0, 0, 0.33f, 1, previewControls.OnButtonPlayClicked);
         NewButton("PauseBtn", previewObject.transform, "Pause", 0.33f, 0, 0.66f, 1, previewControls.OnButtonPauseClicked);
         NewButton("StopBtn", previewObject.transform, "Stop", 0.66f, 0, 1, 1, previewControls.StopPlayer);
-        NewButton("ZoomOutBtn", toolbar, "-", 0.88f, 0, 0.94f, 1, () => playlist.Scale = Mathf.Max(1f, playlist.Scale / 2f));
-        NewButton("ZoomInBtn", toolbar, "+", 0.94f, 0, 1, 1, () => playlist.Scale *= 2f);
 
         var listObject = UI("TimelineSlidesListPanel", panel, 0, 0.45f, 0.2f, 0.9f);
         var list = listObject.AddComponent<TimelineSlidesListPanel>();
@@ -201,18 +199,25 @@ public static class WorkingRegionScene
         }
         var scale = scaleObject.AddComponent<TimelineScaleRenderer>();
         Set(scale, "labels", labels);
-        var slidesBarObject = UI("SlidesBarController", viewport.transform, 0, 0.6f, 1, 0.9f, typeof(ContentSizeFitter));
+        // The content: the slides bar over the soundtracks' bars, as wide as the viewport times the zoom; the playlist
+        // moves it with the scroll bar.
+        var audioBars = UI("parentForAudioItems", viewport.transform, 0, 0, 1, 0.9f, typeof(VerticalLayoutGroup), typeof(LayoutElement), typeof(ContentSizeFitter));
+        var content = (RectTransform)audioBars.transform;
+        NewButton("ZoomOutBtn", toolbar, "-", 0.88f, 0, 0.94f, 1, () => Zoom(playlist, content, Mathf.Max(1f, playlist.Scale / 2f)));
+        NewButton("ZoomInBtn", toolbar, "+", 0.94f, 0, 1, 1, () => Zoom(playlist, content, playlist.Scale * 2f));
+        var slidesBarObject = UI("SlidesBarController", content, 0, 2f / 3f, 1, 1, typeof(ContentSizeFitter));
         slidesBarObject.GetComponent<ContentSizeFitter>().enabled = false;
         var slidesBar = slidesBarObject.AddComponent<SlidesBarController>();
-        var audioBars = UI("parentForAudioItems", viewport.transform, 0, 0, 1, 0.6f, typeof(VerticalLayoutGroup), typeof(LayoutElement), typeof(ContentSizeFitter));
         var handlerParent = UI("parent", viewport.transform, 0, 0, 1, 1);
         ((RectTransform)handlerParent.transform).pivot = new Vector2(0f, 0.5f);
         var handler = UI("TimelineHandler", handlerParent.transform, 0, 0, 0, 1, typeof(Image)).AddComponent<TimelineHandler>();
         ((RectTransform)handler.transform).sizeDelta = new Vector2(4f, 0f);
         var scrollBar = UI("scrollBar", panel, 0.2f, 0.03f, 1, 0.09f, typeof(Image)).AddComponent<Scrollbar>();
+        var onScroll = (UnityAction)Delegate.CreateDelegate(typeof(UnityAction), handler, "OnScrollValueChanged");
         scrollBar.onValueChanged.AddListener(value => playlist.OnScrollValueChanged());
+        scrollBar.onValueChanged.AddListener(value => onScroll());
         Set(handler, "parent", handlerParent.transform);
-        Set(handler, "parentForTimeline", viewport.transform);
+        Set(handler, "parentForTimeline", content);
         Set(handler, "scrollBar", scrollBar);
 
         // A slide's cell with the handle on its right edge.
@@ -264,6 +269,13 @@ public static class WorkingRegionScene
         NewButton("AddAudioBtn", toolbar, "Add audio", 0.42f, 0, 0.56f, 1, tracks.AddAudioHandler);
         panel.gameObject.SetActive(false);
         return playlist;
+    }
+
+    /// <summary>Widens the timeline's content to the viewport's width times the zoom, then zooms the playlist.</summary>
+    private static void Zoom(PlaylistPanel playlist, RectTransform content, float scale)
+    {
+        content.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, ((RectTransform)content.parent).rect.width * scale);
+        playlist.Scale = scale;
     }
 
     /// <summary>The media library: local pictures on the left, the picture search on the right.</summary>
@@ -497,24 +509,5 @@ public static class WorkingRegionScene
             }
         }
         throw new MissingFieldException(target.GetType().Name, field);
-    }
-
-    /// <summary>On the slide preview: passes the pointer to the render canvas with the position as a share of the preview.</summary>
-    public class RenderCanvasInput : MonoBehaviour, IPointerDownHandler, IPointerClickHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
-    {
-        public void OnPointerDown(PointerEventData eventData) { RenderCanvas.Instance.OnPointerDown(Share(eventData), eventData); }
-        public void OnPointerClick(PointerEventData eventData) { RenderCanvas.Instance.OnPointerClick(Share(eventData), eventData); }
-        public void OnBeginDrag(PointerEventData eventData) { RenderCanvas.Instance.OnBeginDrag(Share(eventData), eventData); }
-        public void OnDrag(PointerEventData eventData) { RenderCanvas.Instance.OnDrag(Share(eventData), eventData); }
-        public void OnEndDrag(PointerEventData eventData) { RenderCanvas.Instance.OnEndDrag(Share(eventData), eventData); }
-
-        private Vector2 Share(PointerEventData eventData)
-        {
-            var rect = (RectTransform)transform;
-            Vector2 local;
-            RectTransformUtility.ScreenPointToLocalPointInRectangle(rect, eventData.position, null, out local);
-            var r = rect.rect;
-            return new Vector2((local.x - r.x) / r.width, (local.y - r.y) / r.height);
-        }
     }
 }

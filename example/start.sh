@@ -26,7 +26,7 @@ setsid dotnet run --no-build --project "$ROOT/stubs/WebServices" </dev/null >"$D
 WEB=$!
 trap 'kill -- -"$WEB" 2>/dev/null || true' EXIT
 for _ in $(seq 100); do
-    (exec 3<>"/dev/tcp/127.0.0.1/$WEBSERVICES_PORT") 2>/dev/null && break
+    grep -q "Web services listening" "$DATA/webservices.log" && break
     kill -0 "$WEB" 2>/dev/null || { cat "$DATA/webservices.log" >&2; exit 1; }
     sleep 0.2
 done

@@ -143,8 +143,8 @@ public class AudioTracksPanel : MonoBehaviour
                     redoAction();
                 });
 
-                // Runs the redo action once to perform the first add, so the first add and a later
-                // redo follow the same path.
+                // The first add runs redoAction alone, as the import already gave the presentation its
+                // audio reference.
                 redoAction();
             }
             else

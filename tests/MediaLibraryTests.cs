@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -131,8 +130,7 @@ public class MediaLibraryTests
     {
         OpenLibrary(null, "b", "c", "d", "e", "f", "g");
         // A notch: 100 px (ScrollSensitivity); cells 120 px high, the view 430.
-        var wheel = new PointerEventData(EventSystem.current) { scrollDelta = new Vector2(0, -2) };
-        ExecuteEvents.Execute(Host.Find(Cells + "c"), wheel, ExecuteEvents.scrollHandler);
+        Host.Scroll(Host.Find(Cells + "c"), -2);
         Assert.Null(Host.Find(Cells + "b/nameHolder"));
         Assert.NotNull(Host.Find(Cells + "c/nameHolder"));
         Assert.Null(Host.Find(Cells + "g/nameHolder"));

@@ -18,7 +18,6 @@ public static class TestEnvironment
     public static readonly string Root = Path.Combine(Path.GetTempPath(), "editor-tests-" + Process.GetCurrentProcess().Id);
     public static readonly string SearchImages = Path.Combine(Root, "SearchImages");
     public static readonly string Uploads = Path.Combine(Root, "Uploads");
-    public static readonly ImageSearchService ImageSearch;
     public static readonly int Port;
     private static int _count;
 
@@ -37,9 +36,8 @@ public static class TestEnvironment
         probe.Stop();
         string local = "http://127.0.0.1:" + Port;
         LocalServices services = new LocalServices(Port);
-        ImageSearch = new ImageSearchService(SearchImages, "test-key", local + "/pixabay");
         SignInService signIn = new SignInService("editor-desktop.apps.googleusercontent.com");
-        services.Add("pixabay", ImageSearch);
+        services.Add("pixabay", new ImageSearchService(SearchImages, "test-key", local + "/pixabay"));
         services.Add("oauth2", signIn);
         services.Add("googleapis", new VideoSiteService(Uploads, "editor-api-key", signIn));
         services.Start();

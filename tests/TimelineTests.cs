@@ -47,6 +47,36 @@ public class TimelineTests
         return SlidesManager.Instance.SlideList.OrderBy(s => s.Data.Order).Select(s => s.DurationInSeconds).ToArray();
     }
 
+    /// <summary>The left edge of an object's rect on the screen.</summary>
+    private static float Left(string name)
+    {
+        var corners = new Vector3[4];
+        ((RectTransform)Host.Find(name).transform).GetWorldCorners(corners);
+        return corners[0].x;
+    }
+
+    [Fact]
+    public void PlayheadStandsAtTheSelectedSlidesStartZoomedAndScrolled()
+    {
+        OpenThreeSlides();
+        Host.Click(Host.Find("SlideBarCell(Clone)#3"));
+        Host.RunFrames(1);
+        Assert.Equal(Left("SlideBarCell(Clone)#3"), Left("TimelineHandler") + 2, 1);
+
+        Host.Click(Host.Find("ZoomInBtn"));
+        Host.RunFrames(1);
+        float zoomed = Left("SlideBarCell(Clone)#3");
+        Assert.Equal(1024f, ((RectTransform)Host.Find("SlideBarCell(Clone)#3").transform).rect.width);
+        Assert.Equal(zoomed, Left("TimelineHandler") + 2, 1);
+        Host.Drag(Host.Find("scrollBar"), 400, 0);
+        Host.RunFrames(1);
+        Assert.Equal(zoomed - 400, Left("SlideBarCell(Clone)#3"), 1);
+        Assert.Equal(zoomed - 400, Left("TimelineHandler") + 2, 1);
+        Host.Click(Host.Find("SlideBarCell(Clone)#2"));
+        Host.RunFrames(1);
+        Assert.Equal(Left("SlideBarCell(Clone)#2"), Left("TimelineHandler") + 2, 1);
+    }
+
     [Fact]
     public void HolderDragMovesTimeToTheNextSlideAndIsUndone()
     {

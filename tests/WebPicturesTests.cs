@@ -40,7 +40,8 @@ public class WebPicturesTests
     [Fact]
     public void RepeatedSearchPagesAndIdenticalRequestIsAnsweredFromTheCacheAlsoAfterARestart()
     {
-        // 25 hits: a repeated search asks for page 2, the next one for page 1 again, which is cached.
+        // 25 hits: a repeated search asks for page 2, the next one for page 1 again, which is cached. The picture added
+        // after the first search shows only in the service's answers (first of 26).
         for (int index = 0; index < 25; index++)
         {
             Picture("owl " + index.ToString("00"), 40 + index, 40);
@@ -49,19 +50,17 @@ public class WebPicturesTests
         string first = string.Join(",", Enumerable.Range(40, 20).Select(width => width + "x40"));
         Search("owl", "test-key");
         Assert.True(Shows(first));
-        int count = TestEnvironment.ImageSearch.SearchCount;
+        Picture("an owl", 39, 40);
         Host.Click(Host.Find("searchButton"));
-        Assert.True(Shows("60x40,61x40,62x40,63x40,64x40"));
+        Assert.True(Shows("59x40,60x40,61x40,62x40,63x40,64x40"));
         Host.Click(Host.Find("searchButton"));
         Assert.True(Shows(first));
-        Assert.Equal(count + 1, TestEnvironment.ImageSearch.SearchCount);
         for (int restart = 1; restart < 3; restart++)
         {
             Host.Reset();
             MediaLibraryTests.OpenLibrary(id);
             Search("owl", "test-key");
-            Assert.True(Shows(first));
-            Assert.Equal(count + restart, TestEnvironment.ImageSearch.SearchCount);
+            Assert.True(Shows(restart == 1 ? first : "39x40," + first.Substring(0, first.LastIndexOf(','))));
             // A day later the entry is dropped and fetched again.
             PlayerPrefs.SetString("FVSL_PIXABAY_CACHE", Regex.Replace(PlayerPrefs.GetString("FVSL_PIXABAY_CACHE"), "\"validTo\":\\d+", "\"validTo\":1"));
             PlayerPrefs.Save();
@@ -85,10 +84,10 @@ public class WebPicturesTests
         Search("gnu", "test-key");
         Assert.True(Shows("50x50"));
         Assert.Equal("Incorrect file type", MediaLibraryTests.Message());
-        int count = TestEnvironment.ImageSearch.SearchCount;
         Search(new string('g', 101), "test-key");
         Assert.Equal("The search text is too long.", MediaLibraryTests.Message());
-        Assert.Equal(count, TestEnvironment.ImageSearch.SearchCount);
+        // Had it been sent, its answer (no hits) would clear the cells.
+        Assert.False(Host.RunUntil(() => MediaLibraryTests.Shown(Cells) != "50x50", 1));
         foreach (string[] test in new[] { new[] { "test-key", "The key works." }, new[] { "bad", "[ERROR 400] \"key\" is wrong or missing." } })
         {
             Host.Type(Host.Find("keyField"), test[0]);

@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Threading;
 using StbImageSharp;
 
 namespace WebServices
@@ -17,7 +16,6 @@ namespace WebServices
         private readonly string _folder;
         private readonly string _key;
         private readonly string _baseUrl;
-        private int _searchCount;
 
         /// <param name="baseUrl">The URL under which this service is reached, e.g. http://127.0.0.1:5080/pixabay</param>
         public ImageSearchService(string folder, string key, string baseUrl)
@@ -25,14 +23,6 @@ namespace WebServices
             _folder = folder;
             _key = key;
             _baseUrl = baseUrl;
-        }
-
-        /// <summary>
-        /// How many search requests reached the service.
-        /// </summary>
-        public int SearchCount
-        {
-            get { return _searchCount; }
         }
 
         public void Handle(HttpListenerContext context, string path)
@@ -56,7 +46,6 @@ namespace WebServices
                 return;
             }
 
-            Interlocked.Increment(ref _searchCount);
             var query = context.Request.QueryString;
             if (query["key"] != _key)
             {

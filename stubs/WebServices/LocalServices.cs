@@ -21,11 +21,8 @@ namespace WebServices
 
         public LocalServices(int port)
         {
-            Port = port;
             _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
         }
-
-        public int Port { get; private set; }
 
         /// <summary>
         /// Serves requests whose path starts with /prefix/ by the service; it sees the rest of the path.
@@ -39,11 +36,6 @@ namespace WebServices
         {
             _listener.Start();
             new Thread(Listen) { IsBackground = true }.Start();
-        }
-
-        public void Stop()
-        {
-            _listener.Close();
         }
 
         private void Listen()

@@ -1,5 +1,5 @@
 // Local replacement of the video site's data API: the video categories list and the multipart upload.
-// Uploads are kept in a folder (ID + extension for the video, ID.json for its snippet and status).
+// Uploads are kept in a folder (ID.video for the video, ID.json for its snippet and status).
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -458,14 +458,13 @@ namespace UnityEngine
             _timers.RemoveAll(t => t.Owner == (object)owner && t.Method == method);
         }
 
-        /// <summary>Calls each due timer once; a repeating one is due again repeatRate later.</summary>
+        /// <summary>Calls each due timer once; it is due again repeatRate later.</summary>
         private static void RunTimers()
         {
             foreach (var t in _timers.ToArray())
             {
                 if (Time.time < t.Due || !_timers.Contains(t)) continue;
-                if (t.Rate < 0) _timers.Remove(t);
-                else t.Due += t.Rate;
+                t.Due += t.Rate;
                 Send(t.Owner, t.Method);
             }
         }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's MonoBehaviour (UnityEngine): coroutines and Invoke by method name; the life cycle is in Host.Frames.cs.
+// Stand-in for the engine's MonoBehaviour (UnityEngine): coroutines and InvokeRepeating by method name; the life cycle is in Host.Frames.cs.
 using System;
 using System.Collections;
 
@@ -23,11 +23,6 @@ namespace UnityEngine
         public void StopAllCoroutines()
         {
             Host.StopCoroutines(this);
-        }
-
-        public void Invoke(string methodName, float time)
-        {
-            Host.AddTimer(this, methodName, time, -1f);
         }
 
         public void InvokeRepeating(string methodName, float time, float repeatRate)

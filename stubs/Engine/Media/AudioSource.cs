@@ -18,8 +18,6 @@ namespace UnityEngine
     {
         private AudioClip _clip;
         private bool _playing;
-        private bool _paused;
-        private int _startSample;
         private float _startTime;
 
         public AudioClip clip
@@ -34,7 +32,7 @@ namespace UnityEngine
 
         public bool loop { get; set; }
 
-        public float volume { get; set; } = 1f;
+        public float volume { get; } = 1f;
 
         public bool isPlaying
         {
@@ -45,25 +43,8 @@ namespace UnityEngine
             }
         }
 
-        public int timeSamples
-        {
-            get { return Position(); }
-            set
-            {
-                _startSample = _clip == null ? 0 : Math.Max(0, Math.Min(value, _clip.samples));
-                _startTime = Time.time;
-            }
-        }
-
-        public float time
-        {
-            get { return _clip == null ? 0f : (float)timeSamples / _clip.frequency; }
-            set { timeSamples = _clip == null ? 0 : (int)(value * _clip.frequency); }
-        }
-
         /// <summary>
-        /// Plays from the kept position (the start, or where time was set or Pause left it); a playing
-        /// source starts again from the beginning.
+        /// Plays from the start; a playing source starts again from the beginning.
         /// </summary>
         public void Play()
         {
@@ -71,32 +52,13 @@ namespace UnityEngine
             {
                 return;
             }
-            _startSample = _playing ? 0 : _startSample;
             _playing = true;
-            _paused = false;
             _startTime = Time.time;
-        }
-
-        public void Pause()
-        {
-            _startSample = Position();
-            _paused = _playing;
-            _playing = false;
-        }
-
-        public void UnPause()
-        {
-            if (_paused)
-            {
-                Play();
-            }
         }
 
         public void Stop()
         {
             _playing = false;
-            _paused = false;
-            _startSample = 0;
         }
 
         /// <summary>
@@ -134,17 +96,16 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// The play position: the kept one moved on by the game time since playing began; a clip that
-        /// is not looped stops at its end.
+        /// The play position: the game time since playing began; a clip that is not looped stops at its end.
         /// </summary>
         private int Position()
         {
             if (!_playing)
             {
-                return _startSample;
+                return 0;
             }
 
-            long position = _startSample + (long)((Time.time - _startTime) * _clip.frequency);
+            long position = (long)((Time.time - _startTime) * _clip.frequency);
             if (position >= _clip.samples)
             {
                 if (!loop || _clip.samples == 0)

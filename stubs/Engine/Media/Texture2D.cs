@@ -97,12 +97,6 @@ namespace UnityEngine
             return true;
         }
 
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap)
-        {
-            this.format = format;
-            return Resize(width, height);
-        }
-
         /// <summary>
         /// Copies the source rect of the active render texture to (destX, destY) of the CPU pixels.
         /// </summary>

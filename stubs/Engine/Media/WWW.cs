@@ -7,19 +7,17 @@ using System.IO;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public class WWW : CustomYieldInstruction, IDisposable
+    public class WWW : CustomYieldInstruction
     {
         /// <summary>
         /// No proxy: every request goes to this machine's replacements.
         /// </summary>
         private static readonly HttpClient _client = new HttpClient(new HttpClientHandler { UseProxy = false });
 
-        private readonly CancellationTokenSource _cancel = new CancellationTokenSource();
         private volatile bool _isDone;
         private byte[] _bytes = new byte[0];
         private string _error;
@@ -64,11 +62,6 @@ namespace UnityEngine
         public string error
         {
             get { return _isDone ? _error : null; }
-        }
-
-        public byte[] bytes
-        {
-            get { return _bytes; }
         }
 
         public string text
@@ -132,11 +125,6 @@ namespace UnityEngine
             return Uri.UnescapeDataString(s.Replace('+', ' '));
         }
 
-        public void Dispose()
-        {
-            _cancel.Cancel();
-        }
-
         /// <summary>
         /// "file:" followed by any number of slashes; the path is taken as written or, failing that, unescaped.
         /// </summary>
@@ -185,7 +173,7 @@ namespace UnityEngine
                         }
                     }
 
-                    using (var response = await _client.SendAsync(request, _cancel.Token))
+                    using (var response = await _client.SendAsync(request))
                     {
                         _bytes = await response.Content.ReadAsByteArrayAsync();
                         if (!response.IsSuccessStatusCode)

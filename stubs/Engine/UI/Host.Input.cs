@@ -1,6 +1,6 @@
-// Stand-in for the engine's input module, in the host's part of the stand-in (UnityEngine.Host): clicks, drags, typed
-// text and keys reach the UI as the engine passes on a mouse and a keyboard. The pointer goes straight to the centre of
-// the given object's rect.
+// Stand-in for the engine's input module, in the host's part of the stand-in (UnityEngine.Host): clicks, drags, the
+// wheel, typed text and keys reach the UI as the engine passes on a mouse and a keyboard. The pointer goes straight to
+// the centre of the given object's rect.
 using System;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
@@ -55,7 +55,7 @@ namespace UnityEngine
         /// <summary>
         /// Selects the object's InputField (or its first one below) and types the text into it character by character,
         /// each one going to onValueChanged; the first replaces the old text, '\b' erases, '\n' ends a one-line field.
-        /// Then the edit ends (onEndEdit). A locked field takes nothing.
+        /// Then the edit ends. A locked field takes nothing.
         /// </summary>
         public static void Type(GameObject target, string text)
         {
@@ -81,7 +81,16 @@ namespace UnityEngine
             return EventSystem.current ?? new GameObject("EventSystem", typeof(EventSystem)).GetComponent<EventSystem>();
         }
 
-        private static PointerEventData Press(GameObject target)
+        /// <summary>Points at the object's centre and turns the wheel by dy there; the object or its nearest parent that handles it scrolls.</summary>
+        public static void Scroll(GameObject target, float dy)
+        {
+            var data = Point(target);
+            data.scrollDelta = new Vector2(0f, dy);
+            ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.scrollHandler);
+        }
+
+        /// <summary>The pointer moved to the object's centre, entering it.</summary>
+        private static PointerEventData Point(GameObject target)
         {
             var es = CurrentEventSystem();
             var rect = target.transform as RectTransform;
@@ -99,6 +108,13 @@ namespace UnityEngine
                 pointerPressRaycast = new RaycastResult { gameObject = target }
             };
             Hover(target, data);
+            return data;
+        }
+
+        private static PointerEventData Press(GameObject target)
+        {
+            var es = CurrentEventSystem();
+            var data = Point(target);
             if (ExecuteEvents.GetEventHandler<ISelectHandler>(target) != es.currentSelectedGameObject) es.SetSelectedGameObject(null);
             var pressed = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler)
                 ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);

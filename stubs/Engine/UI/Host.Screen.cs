@@ -9,13 +9,19 @@ namespace UnityEngine
 {
     public static partial class Host
     {
-        /// <summary>The first active object (hierarchy order) named so, or whose path ("A/B/C") is or ends with the given path.</summary>
+        /// <summary>
+        /// The first active object (hierarchy order) named so, or whose path ("A/B/C") is or ends with the given path;
+        /// "NAME#N" is the Nth such object.
+        /// </summary>
         public static GameObject Find(string nameOrPath)
         {
+            int hash = nameOrPath.LastIndexOf('#'), n;
+            if (hash < 0 || !int.TryParse(nameOrPath.Substring(hash + 1), out n)) n = 1;
+            else nameOrPath = nameOrPath.Substring(0, hash);
             GameObject found = null;
             Walk((go, path) =>
             {
-                if (found == null && (path == nameOrPath || path.EndsWith("/" + nameOrPath, StringComparison.Ordinal))) found = go;
+                if (found == null && (path == nameOrPath || path.EndsWith("/" + nameOrPath, StringComparison.Ordinal)) && --n == 0) found = go;
             });
             return found;
         }

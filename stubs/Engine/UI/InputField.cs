@@ -18,17 +18,12 @@ namespace UnityEngine.UI
         {
         }
 
-        public class SubmitEvent : UnityEvent<string>
-        {
-        }
-
         [SerializeField] private string m_Text = string.Empty;
         [SerializeField] private LineType m_LineType = LineType.SingleLine;
         [SerializeField] private int m_CharacterLimit;
         [SerializeField] private Text m_TextComponent;
         [SerializeField] private Graphic m_Placeholder;
         [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-        [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
         [NonSerialized] private bool _focused;
         [NonSerialized] private bool _allSelected;
 
@@ -79,12 +74,6 @@ namespace UnityEngine.UI
             set { m_OnValueChanged = value; }
         }
 
-        public SubmitEvent onEndEdit
-        {
-            get { return m_OnEndEdit; }
-            set { m_OnEndEdit = value; }
-        }
-
         internal bool isFocused
         {
             get { return _focused; }
@@ -98,12 +87,10 @@ namespace UnityEngine.UI
             _allSelected = true;
         }
 
-        /// <summary>Ends editing: onEndEdit gets the text.</summary>
+        /// <summary>Ends editing.</summary>
         internal void DeactivateInputField()
         {
-            if (!_focused) return;
             _focused = false;
-            m_OnEndEdit.Invoke(m_Text);
         }
 
         /// <summary>

@@ -33,18 +33,10 @@ namespace UnityEngine.UI
         public enum FitMode
         {
             Unconstrained,
-            MinSize,
-            PreferredSize
+            PreferredSize = 2
         }
 
-        [SerializeField] private FitMode m_HorizontalFit = FitMode.Unconstrained;
         [SerializeField] private FitMode m_VerticalFit = FitMode.Unconstrained;
-
-        public FitMode horizontalFit
-        {
-            get { return m_HorizontalFit; }
-            set { m_HorizontalFit = value; }
-        }
 
         public FitMode verticalFit
         {
@@ -52,17 +44,13 @@ namespace UnityEngine.UI
             set { m_VerticalFit = value; }
         }
 
-        /// <summary>Sizes the rect on each constrained axis to its content's size (min and preferred are one here).</summary>
+        /// <summary>Sizes the rect's height to its content's when constrained.</summary>
         internal void Apply()
         {
             var rect = (RectTransform)transform;
-            if (m_HorizontalFit != FitMode.Unconstrained)
-            {
-                LayoutRebuilder.SetSize(rect, RectTransform.Axis.Horizontal, LayoutRebuilder.Preferred(rect, 0));
-            }
             if (m_VerticalFit != FitMode.Unconstrained)
             {
-                LayoutRebuilder.SetSize(rect, RectTransform.Axis.Vertical, LayoutRebuilder.Preferred(rect, 1));
+                LayoutRebuilder.SetSize(rect, RectTransform.Axis.Vertical, LayoutRebuilder.PreferredHeight(rect));
             }
         }
     }
@@ -93,10 +81,7 @@ namespace UnityEngine.UI
         public enum AspectMode
         {
             None,
-            WidthControlsHeight,
-            HeightControlsWidth,
-            FitInParent,
-            EnvelopeParent
+            FitInParent = 3
         }
 
         [SerializeField] private AspectMode m_AspectMode = AspectMode.None;
@@ -115,28 +100,16 @@ namespace UnityEngine.UI
             set { m_AspectRatio = value; Apply(); }
         }
 
-        /// <summary>
-        /// Gives the rect the ratio: one side from the other, or the largest (FitInParent) or smallest (EnvelopeParent)
-        /// such rect over the parent, centred on it.
-        /// </summary>
+        /// <summary>FitInParent: gives the rect the ratio, as the largest such rect in the parent, centred on it.</summary>
         internal void Apply()
         {
             var rect = transform as RectTransform;
             if (!IsActive() || rect == null || m_AspectRatio <= 0f) return;
-            var r = rect.rect;
-            if (m_AspectMode == AspectMode.WidthControlsHeight)
-            {
-                LayoutRebuilder.SetSize(rect, RectTransform.Axis.Vertical, r.width / m_AspectRatio);
-            }
-            if (m_AspectMode == AspectMode.HeightControlsWidth)
-            {
-                LayoutRebuilder.SetSize(rect, RectTransform.Axis.Horizontal, r.height * m_AspectRatio);
-            }
             var parent = transform.parent as RectTransform;
-            if (parent == null || m_AspectMode < AspectMode.FitInParent) return;
+            if (parent == null || m_AspectMode != AspectMode.FitInParent) return;
             var p = parent.rect;
             var size = new Vector2(p.width, p.width / m_AspectRatio);
-            if (m_AspectMode == AspectMode.FitInParent ? size.y > p.height : size.y < p.height)
+            if (size.y > p.height)
             {
                 size = new Vector2(p.height * m_AspectRatio, p.height);
             }
@@ -208,18 +181,18 @@ namespace UnityEngine.UI
         }
 
         /// <summary>
-        /// The size a fitter gives on an axis (0 across, 1 down): a LayoutElement's preferred height, a vertical group's
-        /// stack (children's heights summed, widest child), else the rect's own size.
+        /// The height a fitter gives: a LayoutElement's preferred height, a vertical group's stack (children's heights
+        /// summed), else the rect's own height.
         /// </summary>
-        internal static float Preferred(RectTransform rect, int axis)
+        internal static float PreferredHeight(RectTransform rect)
         {
             var element = Enabled<LayoutElement>(rect);
-            if (axis == 1 && element != null && element.preferredHeight >= 0f) return element.preferredHeight;
-            if (Enabled<VerticalLayoutGroup>(rect) == null) return axis == 0 ? rect.rect.width : rect.rect.height;
+            if (element != null && element.preferredHeight >= 0f) return element.preferredHeight;
+            if (Enabled<VerticalLayoutGroup>(rect) == null) return rect.rect.height;
             float size = 0f;
             foreach (var child in Children(rect))
             {
-                size = axis == 0 ? Mathf.Max(size, child.rect.width) : size + Height(child);
+                size += Height(child);
             }
             return size;
         }

@@ -12,7 +12,6 @@ namespace UnityEngine.UI
         }
 
         [SerializeField] private RectTransform m_Content;
-        [SerializeField] private RectTransform m_Viewport;
         [SerializeField] private float m_ScrollSensitivity = 1f;
         [SerializeField] private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 
@@ -20,13 +19,6 @@ namespace UnityEngine.UI
         {
             get { return m_Content; }
             set { m_Content = value; }
-        }
-
-        /// <summary>The visible area; the ScrollRect's own rect when none is set.</summary>
-        public RectTransform viewport
-        {
-            get { return m_Viewport; }
-            set { m_Viewport = value; }
         }
 
         public float scrollSensitivity
@@ -44,12 +36,12 @@ namespace UnityEngine.UI
 
         /// <summary>
         /// Moves the content by scrollDelta x scrollSensitivity (wheel up shows what is above), kept inside the
-        /// viewport (a content smaller than the viewport stays at its top left), then raises onValueChanged.
+        /// ScrollRect's rect (a content smaller than that stays at its top left), then raises onValueChanged.
         /// </summary>
         public virtual void OnScroll(PointerEventData data)
         {
             if (!IsActive() || m_Content == null) return;
-            Rect view = Bounds(m_Viewport != null ? m_Viewport : (RectTransform)transform);
+            Rect view = Bounds((RectTransform)transform);
             Rect content = Bounds(m_Content);
             var delta = data.scrollDelta * m_ScrollSensitivity;
             float left = view.xMin - content.xMin, top = view.yMax - content.yMax;

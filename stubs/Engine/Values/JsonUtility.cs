@@ -21,19 +21,12 @@ namespace UnityEngine
 
         public static string ToJson(object obj)
         {
-            return ToJson(obj, false);
-        }
-
-        public static string ToJson(object obj, bool prettyPrint)
-        {
             if (obj == null)
             {
                 return string.Empty;
             }
             JsonWriterOptions options = new JsonWriterOptions
             {
-                Indented = prettyPrint,
-                IndentSize = 4,
                 Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping
             };
             using (MemoryStream stream = new MemoryStream())

@@ -3,13 +3,7 @@ namespace tar_cs
 {
     public enum EntryType : byte
     {
-        FileObsolete = 0,
         File = 0x30,
-        HardLink = 0x31,
-        SymLink = 0x32,
-        CharDevice = 0x33,
-        BlockDevice = 0x34,
-        Directory = 0x35,
-        Fifo = 0x36
+        Directory = 0x35
     }
 }
