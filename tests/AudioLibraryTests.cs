@@ -131,7 +131,10 @@ public class AudioLibraryTests
             loaded.Add(uid);
             clips.Add(clip);
         });
-        Assert.True(Host.RunUntil(() => loaded.Count == 3, 20));
+        // A batch asked for while the first one runs does not stop it.
+        AudioClip alone = null;
+        CommonAudioManager.Instance.LoadAudioClip(one, (uid, path, clip) => alone = clip);
+        Assert.True(Host.RunUntil(() => loaded.Count == 3 && alone != null, 20));
         Host.RunFrames(3);
         Assert.Equal(new[] { two, "unknown", one }, loaded);
         Assert.Null(clips[1]);

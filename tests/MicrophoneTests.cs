@@ -39,6 +39,7 @@ public class MicrophoneTests
         Assert.Null(Host.Find("informationText"));
         Assert.True(input.IsPaused);
 
+        int start = Microphone.GetPosition(null);
         Host.Click(Host.Find("buttonToStartRecord"));
         Host.RunFor(2);
         Assert.Equal(2, input.RecordTime);
@@ -46,20 +47,17 @@ public class MicrophoneTests
         Assert.False(Microphone.IsRecording(null));
         AudioClip clip = input.AudioSource.clip;
         Assert.StartsWith("MICROPHONE", clip.name);
-        Assert.Equal(new[] { 1, 44100, 2 * 44100 }, new[] { clip.channels, clip.frequency, clip.samples });
+        Assert.Equal(new[] { 1, 44100 }, new[] { clip.channels, clip.frequency });
+        Assert.InRange(clip.samples, 2 * 44100, 2 * 44100 + 44100 / 10);
 
-        // Each second is the device's one-second loop as it stood: every place holds that second's
-        // sample or, just behind the write position, the next second's. The WAV has half the rate.
+        // The clip holds each of the device's samples from the start press to the close once, in order. The WAV has
+        // half the rate.
         var recorded = new float[clip.samples];
         clip.GetData(recorded, 0);
-        int same = 0;
-        for (int i = 0; i < recorded.Length; i += 2)
+        for (int i = start % 2; i < recorded.Length; i += 2)
         {
-            bool now = Math.Abs(recorded[i] - wav[i / 2]) < 1e-4;
-            same += now ? 1 : 0;
-            Assert.True(now || Math.Abs(recorded[i] - wav[i / 2 + 22050]) < 1e-4, "sample " + i);
+            Assert.True(Math.Abs(recorded[i] - wav[(start + i) / 2]) < 1e-4, "sample " + i);
         }
-        Assert.True(same > recorded.Length / 2 * 0.9);
     }
 
     [Fact]

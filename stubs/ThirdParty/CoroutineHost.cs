@@ -21,6 +21,14 @@ namespace ThirdParty
             return _runner.StartCoroutine(routine);
         }
 
+        internal static void Stop(Coroutine routine)
+        {
+            if (_runner != null)
+            {
+                _runner.StopCoroutine(routine);
+            }
+        }
+
         internal sealed class Runner : MonoBehaviour
         {
         }

@@ -88,12 +88,8 @@ namespace TelneMex.Audio
 
         private static CommonAudioManager _instance;
         
-        private Svelto.Tasks.ITaskRoutine _reusableTaskRoutine;
-
         private CommonAudioManager()
         {
-            // All batches share this one routine, which runs on the coroutine scheduler.
-            _reusableTaskRoutine = TaskRunner.Instance.AllocateNewTaskRoutine().SetScheduler(StandardSchedulers.coroutineScheduler);
         }
 
         public static CommonAudioManager Instance { get { return _instance ?? (_instance = new CommonAudioManager()); } }
@@ -123,7 +119,10 @@ namespace TelneMex.Audio
 
         public void LoadAudioClips(IList<string> uidList, UnityAction<string, string, AudioClip> callback)
         {
-            _reusableTaskRoutine.SetEnumerator(RunTasks(uidList, callback)).Start();
+            // Each batch gets its own routine on the coroutine scheduler, so a new batch does not
+            // stop one that is still running.
+            TaskRunner.Instance.AllocateNewTaskRoutine().SetScheduler(StandardSchedulers.coroutineScheduler)
+                .SetEnumerator(RunTasks(uidList, callback)).Start();
         }
 
         public void LoadAudioClip(string uid, UnityAction<string, string, AudioClip> callback)

@@ -1,6 +1,7 @@
 // Stand-in for Svelto.Tasks' StandardSchedulers and its coroutine runner (a third-party task library):
 // tasks run as engine coroutines on a hidden object that survives scene loads.
 using System.Collections;
+using UnityEngine;
 
 namespace Svelto.Tasks
 {
@@ -11,9 +12,14 @@ namespace Svelto.Tasks
 
     public sealed class CoroutineMonoRunner
     {
-        internal void StartCoroutine(IEnumerator task)
+        internal Coroutine StartCoroutine(IEnumerator task)
         {
-            ThirdParty.CoroutineHost.Run(task);
+            return ThirdParty.CoroutineHost.Run(task);
+        }
+
+        internal void StopCoroutine(Coroutine routine)
+        {
+            ThirdParty.CoroutineHost.Stop(routine);
         }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for Svelto.Tasks' TaskRunner and ITaskRoutine (a third-party task library): a routine
 // holds an enumerator and a scheduler and starts the enumerator on it.
 using System.Collections;
+using UnityEngine;
 
 namespace Svelto.Tasks
 {
@@ -23,6 +24,7 @@ namespace Svelto.Tasks
         {
             private CoroutineMonoRunner _scheduler = StandardSchedulers.coroutineScheduler;
             private IEnumerator _enumerator;
+            private Coroutine _running;
 
             public ITaskRoutine SetScheduler(CoroutineMonoRunner scheduler)
             {
@@ -36,10 +38,14 @@ namespace Svelto.Tasks
                 return this;
             }
 
-            /// <summary>Runs the enumerator set last; runs started before go on to their end.</summary>
+            /// <summary>Runs the enumerator set last; the run this routine started before stops.</summary>
             public void Start()
             {
-                _scheduler.StartCoroutine(_enumerator);
+                if (_running != null)
+                {
+                    _scheduler.StopCoroutine(_running);
+                }
+                _running = _scheduler.StartCoroutine(_enumerator);
             }
         }
     }

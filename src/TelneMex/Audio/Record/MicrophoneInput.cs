@@ -14,8 +14,8 @@ namespace TelneMex.Audio.Record
         #region Const Fields
 
         /// <summary>
-        /// Length of the looping microphone buffer in seconds. It is also the Record repeat period
-        /// and the step added to the record time.
+        /// The Record repeat period in seconds and the step added to the record time. The looping
+        /// microphone buffer holds two periods, so the microphone never laps the read position.
         /// </summary>
         private const int _AUDIO_LENGTH = 1;
 
@@ -66,6 +66,11 @@ namespace TelneMex.Audio.Record
         /// Массив записанных данных.
         /// </summary>
         private readonly List<float> _fullSource = new List<float>();
+
+        /// <summary>
+        /// Позиция в буфере микрофона, с которой читается следующая порция.
+        /// </summary>
+        private int _readPosition;
 
         #endregion
 
@@ -149,11 +154,13 @@ namespace TelneMex.Audio.Record
                 return;
             }
 
-            // Copies the whole one-second looping buffer on each call. Because the call timing is
-            // not tied to the microphone write position, chunks can overlap or skip relative to
-            // the real input.
-            float[] samples = new float[AudioSource.clip.samples * AudioSource.clip.channels];
-            AudioSource.clip.GetData(samples, 0);
+            // Copies what the microphone wrote since the last call: from the read position up to
+            // its write position, round the end of the looping buffer.
+            int position = Microphone.GetPosition(_microphone);
+            int count = (position - _readPosition + AudioSource.clip.samples) % AudioSource.clip.samples;
+            float[] samples = new float[count * AudioSource.clip.channels];
+            AudioSource.clip.GetData(samples, _readPosition);
+            _readPosition = position;
             for (int i = 0; i < samples.Length; ++i)
             {
                 samples[i] = samples[i];
@@ -174,8 +181,9 @@ namespace TelneMex.Audio.Record
                 _visualizer.enabled = true;
             }
 
-            // Ends the device first, so no more data arrives while the last buffer is being turned
-            // into a clip.
+            // Gathers what the microphone wrote since the last Record, then ends the device, so no
+            // more data arrives while the buffer is being turned into a clip.
+            Record();
             Microphone.End(_microphone);
             AudioSource.Stop();
             CancelInvoke("Record");
@@ -203,6 +211,8 @@ namespace TelneMex.Audio.Record
             if (resumeIfPaused && IsPaused)
             {
                 IsPaused = false;
+                // Gathering goes on from what the microphone writes from now on.
+                _readPosition = Microphone.GetPosition(_microphone);
             }
             // Условие постановки записи на паузу.
             else
@@ -225,9 +235,10 @@ namespace TelneMex.Audio.Record
             _fullSource.Clear();
 
 
-            // Starts a looping one-second buffer that Record copies once per second.
-            AudioSource.clip = Microphone.Start(_microphone, true, _AUDIO_LENGTH, _sampleRate);
+            // Starts a looping two-second buffer that Record reads from once per second.
+            AudioSource.clip = Microphone.Start(_microphone, true, _AUDIO_LENGTH * 2, _sampleRate);
             _recordTime = 0;
+            _readPosition = 0;
             AudioSource.loop = true;
             if (Microphone.IsRecording(_microphone))
             {
