@@ -30,9 +30,9 @@ public class PixabayPageController : MonoBehaviour {
     {      
         if (String.Compare(searchRequestText, searchText) == 0 && String.Compare(key, apiKey) == 0)
         {
-            // Advances while page*20 does not exceed totalHits, otherwise wraps to page 1; with 45
-            // hits, pages run 1, 2, 3, then back to 1.
-            if ((page * 20) <= maxRequests)
+            // Advances while page*20 is below totalHits, otherwise wraps to page 1; with 45 hits,
+            // pages run 1, 2, 3, then back to 1, and with 40 hits 1, 2, then back to 1.
+            if ((page * 20) < maxRequests)
                 page += 1;
             else
                 page = 1;

@@ -71,9 +71,9 @@ public class SlidesBarController : UIBehaviour {
         // sizes are computed from it.
         yield return new WaitForEndOfFrame();
         playListPanel.WholeTime = Presentation.Current.PresentationLength;
-        // Index i is used as the slide order here, so this relies on cell i matching order i.
+        // Each cell gets the percentage of its own slide's order, as in ReloadSlidesInformation.
         for (int i = 0; i < _slideCellList.Count; i++) {
-            float percentage = Presentation.GetSlidePercentageByOrder(i);
+            float percentage = Presentation.GetSlidePercentageByOrder(_slideCellList[i].SlideController.Data.Order);
             SetRelativeSize(percentage, i);
         }
 
@@ -152,9 +152,9 @@ public class SlidesBarController : UIBehaviour {
 
         var beyondSlide = SlidesManager.Instance.SlideList
             .OrderBy(item => item.Data.StartTime).FirstOrDefault(item => item.Data.StartTime > position && item.Data.IsOnTimeline);
-        // A slide that starts after the playhead and comes later in order than that slide cannot
+        // Neither the first slide that starts after the playhead nor any later one in order can
         // contain the playhead.
-        if (beyondSlide != null && controller.Data.Order > beyondSlide.Data.Order) {
+        if (beyondSlide != null && controller.Data.Order >= beyondSlide.Data.Order) {
             return result;
         }
 

@@ -220,7 +220,8 @@ public class StagebarController : MonoBehaviour
 
     /// <summary>
     /// When quitting from the design-settings stage the current presentation is deleted rather than
-    /// saved, and the quit is cancelled until the deletion callback calls Application.Quit again.
+    /// saved, and the quit is cancelled until the deletion callback calls Application.Quit again;
+    /// that callback leaves the stage first, so the second pass quits.
     /// </summary>
     private void OnApplicationQuit()
     {
@@ -229,7 +230,12 @@ public class StagebarController : MonoBehaviour
             Application.CancelQuit();
 
             var presentationId = Presentation.Current.Id;
-            PresentationManager.DeletePresentation(presentationId, () => Application.Quit());
+            PresentationManager.DeletePresentation(presentationId, () =>
+            {
+                activeState = StagebarBtnType.DASHBOARD;
+                UndoController.ResetChangesCounter();
+                Application.Quit();
+            });
         }
         else if (UndoController.HasChangesAfterSave)
         {

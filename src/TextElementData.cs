@@ -51,6 +51,7 @@ public class TextElementData : BaseSlideElement
         Style = source.Style;
         Alignment = source.Alignment;
         FontColor = source.FontColor;
+        MarkerType = source.MarkerType;
         TextFx = source.TextFx;
         CharacterLimit = source.CharacterLimit;
         MultiLine = source.MultiLine;

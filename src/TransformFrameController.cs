@@ -67,6 +67,11 @@ public class TransformFrameController : MonoBehaviour
         SlidesManager.OnObjectSelectedRepeatedlyEvent += OnSlideElementSelected;
     }
 
+    private void OnDestroy()
+    {
+        SlidesManager.OnObjectSelectedRepeatedlyEvent -= OnSlideElementSelected;
+    }
+
     /// <summary>
     /// Applies a frame edit to the selected element. Scales and pos are fractions of the parent
     /// rect: with a 1000x500 parent, xScale 0.2 and pos.x 0.1 give width 200 and x 100. Requires a

@@ -252,8 +252,10 @@ public class YoutubeController : UIWindow
     /// <param name="msg">Error message.</param>
     void OnFailLogin(string msg)
     {
-        // Dropping the request stops a later login success from publishing this video.
+        // Dropping the request, and closing the form that would publish it, stops a later login
+        // success from publishing this video.
         _Request = null;
+        HideWindow();
         MessageController.Instance.ShowErrorMessage(LocalizationManager.sharedInstance.Localize(msg));
     }
 

@@ -59,10 +59,15 @@ public class AudioLibraryTests
         Assert.Single(GlobalAudioManager.Instance.GetAudioLibrary());
         Assert.False(File.Exists(GlobalAudioManager.GetAudioFilePath("copy")));
         Assert.Throws<FileNotFoundException>(() => GlobalAudioManager.Instance.Import(Path.Combine(root, "none.wav"), (ok, d) => { }));
+        // Other content under the same file name gets a name, and a file, of its own.
+        string other = TestEnvironment.WriteWav(Path.Combine(Directory.CreateDirectory(Path.Combine(root, "other")).FullName, "first.wav"), 1, 0.5f, 1);
+        AudioFileDescription renamed = Import(other).Value;
+        Assert.Equal(Hash(other), Hash(GlobalAudioManager.GetAudioFilePath(renamed.Name)));
 
         GlobalAudioManager.Instance.RemoveByUniqueIdentifier(again.Value.UniqueIdentifier);
-        Assert.Empty(GlobalAudioManager.Instance.GetAudioLibrary());
+        Assert.Equal(renamed.UniqueIdentifier, Assert.Single(GlobalAudioManager.Instance.GetAudioLibrary()).UniqueIdentifier);
         Assert.False(File.Exists(GlobalAudioManager.GetAudioFilePath("first")));
+        Assert.True(File.Exists(GlobalAudioManager.GetAudioFilePath(renamed.Name)));
     }
 
     [Fact]

@@ -7,9 +7,10 @@ using Xunit;
 public class TimelineTests
 {
     /// <summary>
-    /// Slides of 30, 30 and 60 s of 120 s, saved by the editor and opened in the timeline stage.
+    /// Slides of 30, 30 and 60 s of 120 s, saved by the editor and opened in the timeline stage; with
+    /// offTimeline, a slide off the timeline comes second in order.
     /// </summary>
-    private static void OpenThreeSlides()
+    private static void OpenThreeSlides(bool offTimeline = false)
     {
         TestEnvironment.Fresh();
         string id = Program.Open(null, null);
@@ -17,8 +18,13 @@ public class TimelineTests
         Host.RunFrames(3);
         SlidesManager.Instance.SlideList[0].DurationInSeconds = 30;
         SlidesManager.Instance.SlideList[0].PercentageDuration = 0.25f;
-        SlidesManager.Instance.AddSlide(new SlideData { Order = 1, StartTime = 30, Duration = 30, PercentageDuration = 0.25f }, null);
-        SlidesManager.Instance.AddSlide(new SlideData { Order = 2, StartTime = 60, Duration = 60, PercentageDuration = 0.5f }, null);
+        int order = 1;
+        if (offTimeline)
+        {
+            SlidesManager.Instance.AddSlide(new SlideData { Order = order++, IsOnTimeline = false, Duration = 12, PercentageDuration = 0.1f }, null);
+        }
+        SlidesManager.Instance.AddSlide(new SlideData { Order = order++, StartTime = 30, Duration = 30, PercentageDuration = 0.25f }, null);
+        SlidesManager.Instance.AddSlide(new SlideData { Order = order, StartTime = 60, Duration = 60, PercentageDuration = 0.5f }, null);
         Presentation.Current.Save();
         Host.Reset();
         Program.Open(id, "timeline");
@@ -96,6 +102,13 @@ public class TimelineTests
         Host.Click(Host.Find("RedoBtn"));
         Host.RunFrames(2);
         AssertTimes("start 0:00, duration 0:42", "start 0:42, duration 0:18", "start 1:00, duration 1:00");
+    }
+
+    [Fact]
+    public void SlideOffTheTimelineHasNoCellAndTheOthersTheirOwnWidths()
+    {
+        OpenThreeSlides(true);
+        Assert.Equal(new[] { 256f, 256f, 512f }, Holders().Select(h => ((RectTransform)h.transform.parent).rect.width));
     }
 
     [Fact]

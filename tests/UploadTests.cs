@@ -65,6 +65,26 @@ public class UploadTests
     }
 
     [Fact]
+    public void FailedSignInShowsWhyAndClosesTheForm()
+    {
+        Export();
+        string redirect = Environment.GetEnvironmentVariable("UNITY_WWW_REDIRECT");
+        Environment.SetEnvironmentVariable("UNITY_WWW_REDIRECT", redirect.Replace("/oauth2", "/none"));
+        try
+        {
+            Host.Click(Host.Find("uploadButton"));
+            Assert.True(Host.RunUntil(() => Host.Find("YoutubeWindow") != null, 10));
+            Host.PressKey(KeyCode.Return);
+            Assert.True(Host.RunUntil(() => MediaLibraryTests.Message() != null, 10));
+            Assert.Null(Host.Find("YoutubeWindow"));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("UNITY_WWW_REDIRECT", redirect);
+        }
+    }
+
+    [Fact]
     public void RevokedTokenSignsInAgainAndRetries()
     {
         Export();

@@ -118,6 +118,8 @@ public class UtilityTests
         Assert.Equal(new byte[] { 255, 0, 0 }, new ArraySegment<byte>(texture.Pixels, middle, 3));
         middle += 3900 * 4;
         Assert.Equal(new byte[] { 0, 0, 255 }, new ArraySegment<byte>(texture.Pixels, middle, 3));
+        // The render texture of the scaling is no longer the target.
+        Assert.Null(RenderTexture.active);
 
         Texture2D tall;
         Assert.True(ImageTools.LoadTexture2DFromDisk(TestEnvironment.WritePng(Path.Combine(root, "tall.png"), 40, 4200), out tall, out error));

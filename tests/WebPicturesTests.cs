@@ -65,6 +65,17 @@ public class WebPicturesTests
             PlayerPrefs.SetString("FVSL_PIXABAY_CACHE", Regex.Replace(PlayerPrefs.GetString("FVSL_PIXABAY_CACHE"), "\"validTo\":\\d+", "\"validTo\":1"));
             PlayerPrefs.Save();
         }
+
+        // 20 hits fill just one page: the repeated search asks for page 1 again.
+        for (int index = 0; index < 20; index++)
+        {
+            Picture("elk " + index.ToString("00"), 40 + index, 41);
+        }
+        string elk = string.Join(",", Enumerable.Range(40, 20).Select(width => width + "x41"));
+        Search("elk", "test-key");
+        Assert.True(Shows(elk));
+        Host.Click(Host.Find("searchButton"));
+        Assert.False(Host.RunUntil(() => MediaLibraryTests.Shown(Cells) != elk, 1));
     }
 
     [Fact]

@@ -168,7 +168,8 @@ namespace TelneMex.Audio
 
             if (isNew)
             {
-                description = new AudioFileDescription() { Name = audioName };
+                // A name another entry holds gets the hash added, so each entry keeps its own file.
+                description = new AudioFileDescription() { Name = GetByName(audioName) == null ? audioName : audioName + "_" + hash };
                 description.UniqueIdentifier = hash;
 
                 _library.Add(description);

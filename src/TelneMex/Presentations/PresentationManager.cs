@@ -48,19 +48,19 @@ namespace TelneMex.Presentations
                  string uid = Guid.NewGuid().ToString();
 
                  FileInfo packFile = new FileInfo(packFilePath);
-                 using (FileStream stream = packFile.OpenRead())
+                 try
                  {
-                     try
+                     using (FileStream stream = packFile.OpenRead())
                      {
                          TarReader reader = new TarReader(stream);
                          ExtractPackage(reader, GetPresentationRootPath(uid));
                      }
-                     catch (Exception exception)
-                     {
-                         Debug.LogException(exception);
-                         failCallback("Failed to import presentation.");
-                         return;
-                     }
+                 }
+                 catch (Exception exception)
+                 {
+                     Debug.LogException(exception);
+                     failCallback("Failed to import presentation.");
+                     return;
                  }
                  presentationLibrary.AddUniqueIdentifier(uid, true);
                  successCallback(uid);

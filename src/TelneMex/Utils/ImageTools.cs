@@ -219,7 +219,7 @@ namespace TelneMex.Utils
         #region Scale method
         /// <summary>
         /// Order matters: the GPU pass leaves its render texture active, and ReadPixels copies from
-        /// it into the resized texture.
+        /// it into the resized texture before it is released.
         /// </summary>
         private static void ScaleTexture(
             Texture2D tex,
@@ -236,6 +236,10 @@ namespace TelneMex.Utils
             // render target is copied.
             tex.ReadPixels(texr, 0, 0, true);
             tex.Apply(true);
+
+            // The screen becomes the target again and the render texture's memory is freed.
+            RenderTexture.active.Release();
+            RenderTexture.active = null;
         }
 
         private static void GpuScaleTexture(Texture2D src, int width, int height, FilterMode fmode)

@@ -63,7 +63,7 @@ namespace TelneMex.Utils
             var currentDirName = Path.Combine(rootDirName, subDir.Name);
             // Each folder gets its own entry before its files, so empty folders still appear in
             // the archive.
-            writer.WriteDirectoryEntry(currentDirName);
+            writer.WriteDirectoryEntry(currentDirName.Replace(Path.DirectorySeparatorChar, '/'));
 
             WriteFiles(writer, subDir.GetFiles(), currentDirName);
 

@@ -17,5 +17,13 @@ namespace UnityEngine
         public static RenderTexture active { get; set; }
 
         public int depth { get; private set; }
+
+        /// <summary>
+        /// Frees the pixel array.
+        /// </summary>
+        public void Release()
+        {
+            Gpu = null;
+        }
     }
 }
