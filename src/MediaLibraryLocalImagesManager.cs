@@ -90,11 +90,11 @@ public class MediaLibraryLocalImagesManager : MediaLibraryBaseManager
     {
         MediaLibraryElement mediaLibraryElement;
         var elementName = Path.GetFileNameWithoutExtension(imagePath);
-        var playlistImageFileName = Path.Combine(_libraryPath, elementName + ".png");
+        var libraryImageFileName = Path.Combine(_libraryPath, elementName + ".png");
         // This is a lazy query, so it is evaluated on both Count and First.
         var imageElements = mediaLibraryElementsList.Where(item => item.name.Equals(elementName));
         // check if such image is already exists
-        var isImageExists = File.Exists(playlistImageFileName) && imageElements.Count() > 0;
+        var isImageExists = File.Exists(libraryImageFileName) && imageElements.Count() > 0;
         if (!isImageExists)
         {
             mediaLibraryElement = CreateCell(imagePath);
@@ -203,8 +203,8 @@ public class MediaLibraryLocalImagesManager : MediaLibraryBaseManager
         var textureBytes = texture.EncodeToPNG();
         // The file name comes from texture.name, not from the source path. It must equal the cell
         // name for deletion and reuse to find the file.
-        var playlistImageFileName = Path.Combine(_libraryPath, texture.name + ".png");
-        File.WriteAllBytes(playlistImageFileName, textureBytes);
+        var libraryImageFileName = Path.Combine(_libraryPath, texture.name + ".png");
+        File.WriteAllBytes(libraryImageFileName, textureBytes);
     }
     
     /// <summary>

@@ -12,18 +12,18 @@ public class PixabayPageController : MonoBehaviour {
     private PixabayManager pixabayManager;
     
     private string apiKey = string.Empty;
-    private int maxRequests = 1;
+    private int maxResultsCount = 1;
     private int page = 1;
     private string searchText = string.Empty;
 
     public void Start()
     {
-        pixabayManager.onMaxResultsCount.AddListener(SetMaxRequest);
+        pixabayManager.onMaxResultsCount.AddListener(SetMaxResultsCount);
     }
 
-    private void SetMaxRequest(string max)
+    private void SetMaxResultsCount(string max)
     {
-        Int32.TryParse(max, out maxRequests);
+        Int32.TryParse(max, out maxResultsCount);
     }
 
     public void SearchRequest(string searchRequestText, string key)
@@ -32,7 +32,7 @@ public class PixabayPageController : MonoBehaviour {
         {
             // Advances while page*20 is below totalHits, otherwise wraps to page 1; with 45 hits,
             // pages run 1, 2, 3, then back to 1, and with 40 hits 1, 2, then back to 1.
-            if ((page * 20) < maxRequests)
+            if ((page * 20) < maxResultsCount)
                 page += 1;
             else
                 page = 1;

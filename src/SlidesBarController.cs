@@ -479,19 +479,18 @@ public class SlidesBarController : UIBehaviour {
         // The previous map is copied here, while the current map is captured by reference.
         List<KeyValuePair<string, float>> previousSlideTimeMap = new List<KeyValuePair<string, float>>(SlidesManager.Instance.LastSlideTimeMap);
 
-        // Undo restores the captured current map and redo the previous one; UndoController.Add
-        // receives redo first.
-        UnityAction actionUndo = () =>
+        // Undo restores the previous map and redo the captured current one.
+        UnityAction actionRedo = () =>
         {
             SlidesManager.Instance.RestoreSlideTimeFromSlideTimeMap(currentSlideTimeMap);
             FullReloadSlidesInformation();
         };
 
-        UnityAction actionRedo = () =>
+        UnityAction actionUndo = () =>
         {
             SlidesManager.Instance.RestoreSlideTimeFromSlideTimeMap(previousSlideTimeMap);
             FullReloadSlidesInformation();
         };
-        UndoController.Instance.Add(actionRedo, actionUndo);
+        UndoController.Instance.Add(actionUndo, actionRedo);
     }
 }

@@ -115,8 +115,7 @@ public class TimelineHandler : MonoBehaviour, IDragHandler, IBeginDragHandler, I
         var handlerParent = parent.GetComponent<RectTransform>();
         // The scrollable overflow is width × (scale − 1): at scale 2, a 500 px width and scroll
         // 0.5, the offset is 250 px. At scale 1 it is 0.
-        float contentScale = scrollBar.value * handlerParent.rect.width * (_scale - 1);
-        return contentScale;
+        return scrollBar.value * handlerParent.rect.width * (_scale - 1);
     }
 
     /// <summary>

@@ -334,9 +334,9 @@ namespace TelneMex.Presentations
                 // afterwards; an exception in between leaves it off.
                 UndoController.Instance.AllowToCreateActions = false;
                 int count = 0;
-                foreach (object slideListDataL in ((List<object>)root["SLIDE_LIST_DATA"]))
+                foreach (object slideListItem in ((List<object>)root["SLIDE_LIST_DATA"]))
                 {
-                    Dictionary<string, object> composite = slideListDataL as Dictionary<string, object>;
+                    Dictionary<string, object> composite = slideListItem as Dictionary<string, object>;
                     Dictionary<string, object> slide = composite["Slide"] as Dictionary<string, object>;
                     Dictionary<string, object> slideData = slide["SlideData"] as Dictionary<string, object>;
                     Hashtable hastable = JSONUtils.FromDictionary(slideData);
@@ -351,9 +351,9 @@ namespace TelneMex.Presentations
 
                     List<object> elementList = slide["ElementList"] as List<object>;
                     List<Hashtable> elements = new List<Hashtable>();
-                    foreach (object elementListL in elementList)
+                    foreach (object elementListItem in elementList)
                     {
-                        var elementDict = elementListL as Dictionary<string, object>;
+                        var elementDict = elementListItem as Dictionary<string, object>;
                         var elementTransformDict = elementDict["ElementTransform"] as Dictionary<string, object>;
                         var elementDataDict = elementDict["ElementData"] as Dictionary<string, object>;
 

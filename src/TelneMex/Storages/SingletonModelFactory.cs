@@ -18,9 +18,9 @@ namespace TelneMex.Storages
 
         private TData Create()
         {
-            TData presentationLibrary = Activator.CreateInstance<TData>();
-            presentationLibrary.ModelFactory = this;
-            return presentationLibrary;
+            TData data = Activator.CreateInstance<TData>();
+            data.ModelFactory = this;
+            return data;
         }
 
         public override void Put(TData data, Action<bool> callback = null)
