@@ -32,7 +32,7 @@ public class MediaLibraryElement : MonoBehaviour, IPointerEnterHandler, IPointer
         {
             libraryElementImage.texture = value;
             // The fitter takes width over height, so a 1920 x 1080 texture gives about 1.78.
-            fitter.aspectRatio = (float)value.width * 1.0f / (float)value.height;
+            fitter.aspectRatio = (float)value.width / value.height;
         }
     }
     public bool ActivityIndicatorActive
@@ -42,7 +42,7 @@ public class MediaLibraryElement : MonoBehaviour, IPointerEnterHandler, IPointer
             // The requested state is kept so IsVisible can restore it. The indicator shows only
             // while both flags are true.
             this.activityIndicatorIsActive = value;
-            activityIndicator.SetActive(isVisible ? value : false);
+            activityIndicator.SetActive(isVisible && value);
         }
     }
     internal UnityAction OnDeleteEvent
@@ -65,7 +65,7 @@ public class MediaLibraryElement : MonoBehaviour, IPointerEnterHandler, IPointer
             libraryElementImage.transform.parent.gameObject.SetActive(value);
             libraryElementName.transform.parent.gameObject.SetActive(value);
             // Hiding always hides the indicator. Showing brings it back only if it was requested.
-            activityIndicator.SetActive(activityIndicatorIsActive ? value : false);
+            activityIndicator.SetActive(activityIndicatorIsActive && value);
         }
     }
     internal RectTransform rectTransform;

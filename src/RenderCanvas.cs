@@ -81,7 +81,7 @@ internal class RenderCanvas : MonoBehaviour
 
             // Requires the received event to carry a press raycast hit on an object with a
             // RectTransform.
-            var pressRectTransform = (RectTransform)recivedEventData.pointerPressRaycast.gameObject.GetComponent<RectTransform>();
+            var pressRectTransform = recivedEventData.pointerPressRaycast.gameObject.GetComponent<RectTransform>();
 
             // Screen point of the pressed preview's pivot, shifted by this frame's pointer delta,
             // so the local point below is the delta measured from that pivot.

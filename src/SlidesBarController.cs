@@ -50,14 +50,12 @@ public class SlidesBarController : UIBehaviour {
     }
 
     protected override void OnEnable() {
-        var instance = ChangeDurationWindow.Instance;
-        instance.OnDurationChanged += OnDurationChanged;
+        ChangeDurationWindow.Instance.OnDurationChanged += OnDurationChanged;
         AddAudioPanel.Instance.AddAudio += OnInstanceAddAudio;
     }
 
     protected override void OnDisable() {
-        var instance = ChangeDurationWindow.Instance;
-        instance.OnDurationChanged -= OnDurationChanged;
+        ChangeDurationWindow.Instance.OnDurationChanged -= OnDurationChanged;
         AddAudioPanel.Instance.AddAudio -= OnInstanceAddAudio;
     }
 
@@ -174,7 +172,7 @@ public class SlidesBarController : UIBehaviour {
 
     public SlideBarCell GetSlideWithID(string id)
     {
-        return _slideCellList.Select(cell => new {cell, curID = cell.SlideController.Data.ID}).Where(a => a.curID.Equals(id)).Select(a => a.cell).FirstOrDefault();
+        return _slideCellList.FirstOrDefault(cell => cell.SlideController.Data.ID.Equals(id));
     }
 
     private IEnumerator OnAudioAdded() {

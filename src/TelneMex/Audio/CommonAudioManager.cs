@@ -113,8 +113,7 @@ namespace TelneMex.Audio
 
         public AudioFileDescription GetAudioByUniqueIdentifier(string uid)
         {
-            var description = GlobalAudioManager.Instance.GetByUniqueIdentifier(uid);
-            return description;
+            return GlobalAudioManager.Instance.GetByUniqueIdentifier(uid);
         }
 
         public void LoadAudioClips(IList<string> uidList, UnityAction<string, string, AudioClip> callback)

@@ -243,7 +243,7 @@ namespace TelneMex.Presentations
                     {
                         string baseTypeString = hashtable["Type"] == null ? string.Empty : hashtable["Type"].ToString();
                         PatternType type = (PatternType) Enum.Parse(typeof(PatternType), baseTypeString);                        
-                        TelneMex.DesignTemplates.DesignTemplate template = DesignTemplateManager.Create(type);
+                        DesignTemplate template = DesignTemplateManager.Create(type);
                         template.FromObject(hashtable);
                         _templateList.Add(template.Id, template);
                     }
@@ -367,13 +367,10 @@ namespace TelneMex.Presentations
                 
                     Hashtable hashtable = new Hashtable();
                     hashtable.Add("ElementList", elements);
-                    {
-                        Hashtable h = hashtable;
-                        SlidesManager.Instance.InstantiateSlideElements(data, h);
-                        count++;
+                    SlidesManager.Instance.InstantiateSlideElements(data, hashtable);
+                    count++;
 
-                        controller.RequestThumbnailRender();
-                    }
+                    controller.RequestThumbnailRender();
                 }
                 UndoController.Instance.AllowToCreateActions = true;
             }

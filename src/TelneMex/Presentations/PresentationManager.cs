@@ -101,8 +101,7 @@ namespace TelneMex.Presentations
         {
             LoadPresentationLibrary(presentationLibrary =>
             {
-                string uid;
-                uid = Guid.NewGuid().ToString();
+                string uid = Guid.NewGuid().ToString();
                 // Makes sure the new id is not already in the library before the folder is copied
                 // to it.
                 while(presentationLibrary.IdentifierList.Contains(uid)){

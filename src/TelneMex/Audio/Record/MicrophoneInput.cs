@@ -130,12 +130,11 @@ namespace TelneMex.Audio.Record
             // Hours, minutes and seconds only, so days are dropped. For example, 3725 gives
             // "01h:02m:05s".
             TimeSpan timeSpan = TimeSpan.FromSeconds(value);
-            string formattedValue = string.Format(
+            return string.Format(
                 "{0:D2}h:{1:D2}m:{2:D2}s",
                 timeSpan.Hours,
                 timeSpan.Minutes,
                 timeSpan.Seconds);
-            return formattedValue;
         }
 
         /// <summary>
@@ -163,7 +162,6 @@ namespace TelneMex.Audio.Record
             _readPosition = position;
             for (int i = 0; i < samples.Length; ++i)
             {
-                samples[i] = samples[i];
                 _fullSource.Add(samples[i]);
             }
 

@@ -42,7 +42,6 @@ namespace TelneMex.Audio.Record
         /// </summary>
         private void CheckMicrophone()
         {
-            string[] devices = Microphone.devices;
             // Shows either the record controls or the information text, depending on whether any
             // device exists.
             buttonToStartRecord.SetActive(Microphone.devices.Length > 0);
