@@ -27,7 +27,7 @@ public class Loader : MonoBehaviour {
                 // Stops Update until LoadScene re-enables it; mOperation stays set, so it would
                 // otherwise keep polling.
                 enabled = false;
-                percentLabel.text = 0.ToString() + " %";
+                percentLabel.text = "0 %";
             }
         }
     }

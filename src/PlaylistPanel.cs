@@ -115,7 +115,7 @@ public class PlaylistPanel : MonoBehaviour
 
         var inst = Instantiate(audioBarPrefab, parentForAudioItems);
         inst.transform.localScale = Vector3.one;
-        inst.transform.localPosition = new Vector3(0f, 0f, 0f);
+        inst.transform.localPosition = Vector3.zero;
 
         var script = inst.transform.Find("AudioBarCell").gameObject.GetComponent<AudioBarCell>();
         script.InitItem(clip, module, wholeTime, startTime, viewportRect);

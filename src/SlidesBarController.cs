@@ -424,7 +424,7 @@ public class SlidesBarController : UIBehaviour {
         var barWidth = GetBarWidth();
         GameObject item = Instantiate(slideItemTemplate, transform);
         item.transform.localScale = Vector3.one;
-        item.transform.localPosition = new Vector3(0, 0, 0);
+        item.transform.localPosition = Vector3.zero;
         // The cell's position is its rank among on-timeline slides by start time; FindIndex gives
         // -1 for an off-timeline slide.
         int newIndex = SlidesManager.Instance.SlideList.OrderBy(slide => slide.Data.StartTime).Where(slide => slide.Data.IsOnTimeline).ToList().

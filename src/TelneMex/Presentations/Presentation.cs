@@ -318,9 +318,7 @@ namespace TelneMex.Presentations
                 FromJson(result);
             }
 
-            // Listeners are notified even when the file is missing or fails to parse? No: a
-            // missing file returns early without notifying, while an unparsable one still
-            // notifies.
+            // A missing file returns early without notifying the listeners.
             NotifyLoaded();
 
             return result;

@@ -250,7 +250,7 @@ namespace TelneMex.Utils
             src.Apply(true);
 
             //Using RTT for best quality and performance. Thanks, Unity 5
-            RenderTexture rtt = new RenderTexture(width, height, _MIN_TEXTURE_SIZE);
+            RenderTexture rtt = new RenderTexture(width, height, 32);
 
             //Set the RTT in order to render to it
             Graphics.SetRenderTarget(rtt);
